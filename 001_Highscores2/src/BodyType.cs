@@ -1,0 +1,9 @@
+/// <summary>
+/// Body kinds for characters.
+/// </summary>
+public enum BodyType
+{
+    Male,
+    Female,
+    Robot,
+};

@@ -1,0 +1,12 @@
+/// <summary>
+/// Events that can start a conversation.
+/// </summary>
+public enum ConversationTrigger
+{
+    None,
+    StartLevel,
+    CharacterActivated,
+    ReachPoint,
+    DefeatAllEnemies,
+    EndLevel,
+};

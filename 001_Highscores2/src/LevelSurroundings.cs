@@ -1,0 +1,9 @@
+/// <summary>
+/// Backdrop kind drawn around a level.
+/// </summary>
+public enum LevelSurroundings
+{
+    None,
+    Cityscape,
+    Building,
+};

@@ -1,0 +1,8 @@
+/// <summary>
+/// Playable characters.
+/// </summary>
+public enum PlayerCharacter
+{
+    Paul,
+    Lina,
+};

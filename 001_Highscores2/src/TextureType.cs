@@ -1,0 +1,9 @@
+/// <summary>
+/// Texture roles used by a material.
+/// </summary>
+public enum TextureType
+{
+    Texture = 0,
+    NormalMap,
+    SpecularMap,
+};
