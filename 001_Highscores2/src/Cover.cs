@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Miasma.Anim;
 using Microsoft.Xna.Framework.Content;
 
 /// <summary>

@@ -31,7 +31,7 @@ public class CoverManager
         {
             Cover lCover = new Cover(lDef);
             s_Cover.Add(lCover);
-            if (lCover.GetCoverType().m_VisibilityType == VisibilityType.VISIBLE)
+            if (lCover.GetCoverType().m_VisibilityType == VisibilityType.Visible)
             {
                 s_VisibleCover.Add(lCover);
             }
@@ -185,7 +185,7 @@ public class CoverManager
     {
         Cover lCover = new Cover(lDef);
         s_Cover.Add(lCover);
-        if (lCover.GetCoverType().m_VisibilityType == VisibilityType.VISIBLE)
+        if (lCover.GetCoverType().m_VisibilityType == VisibilityType.Visible)
         {
             s_VisibleCover.Add(lCover);
         }
@@ -209,7 +209,7 @@ public class CoverManager
         }
 
         s_Cover.Add(lCover);
-        if (lCover.GetCoverType().m_VisibilityType == VisibilityType.VISIBLE)
+        if (lCover.GetCoverType().m_VisibilityType == VisibilityType.Visible)
         {
             s_VisibleCover.Add(lCover);
         }

@@ -60,7 +60,65 @@ public class Debug
     // Update
     public static void Update()
     {
+        // File what was registered since the last frame.
+        foreach (DebugValue value in DebugValue.s_NewDebugValues)
+        {
+            AddItem(new DebugItemBasicValue(value));
+        }
+        DebugValue.s_NewDebugValues.Clear();
+        foreach (DebugItemFunction function in DebugItemFunction.s_NewDebugFunctions)
+        {
+            AddItem(function);
+        }
+        DebugItemFunction.s_NewDebugFunctions.Clear();
 
+        // Holding the toggle opens the menu, or closes it; it fires once per hold.
+        if (InputManager.IsActionDown(InputManager.eAction.ToggleDebugMenu))
+        {
+            m_FramesToggleHeld++;
+            if (m_FramesToggleHeld == FRAMES_TO_TOGGLE)
+            {
+                m_DebugState = m_DebugState == eDebugState.Active ? eDebugState.Off : eDebugState.Active;
+            }
+        }
+        else
+        {
+            m_FramesToggleHeld = 0;
+        }
+
+        m_TakenInputThisFrame = false;
+        if (m_DebugState != eDebugState.Active)
+        {
+            return;
+        }
+        m_TakenInputThisFrame = true;
+
+        DebugMenu menu = m_RootMenu.GetActiveMenu();
+        if (InputManager.WasActionJustPressed(InputManager.eAction.DebugUp))
+        {
+            menu.MoveSelection(-1);
+        }
+        else if (InputManager.WasActionJustPressed(InputManager.eAction.DebugDown))
+        {
+            menu.MoveSelection(1);
+        }
+        else if (InputManager.WasActionJustPressed(InputManager.eAction.DebugCancel))
+        {
+            // Backing out of the root leaves the menu on screen while the game takes input.
+            if (menu == m_RootMenu)
+            {
+                m_DebugState = eDebugState.Passive;
+            }
+            menu.Back();
+        }
+        else if (menu.GetSelectedItem() != null)
+        {
+            menu.GetSelectedItem().Update();
+            if (InputManager.WasActionJustPressed(InputManager.eAction.DebugSelect))
+            {
+                menu.GetSelectedItem().Select();
+            }
+        }
     }
     /// <summary>
     /// Draws in both the Passive and Active states; IsActive is true only in Active.
@@ -94,6 +152,7 @@ public class Debug
     private static DebugMenu m_RootMenu;
     private static eDebugState m_DebugState;
     private static int m_FramesToggleHeld;
+    private const int FRAMES_TO_TOGGLE = 2;
 
     // Used to prevent other inputs triggering in game
     public static bool m_TakenInputThisFrame;

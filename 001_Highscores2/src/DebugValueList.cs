@@ -25,6 +25,19 @@ public partial class DebugValueList<T> : DebugValue
         SetValue( initial_val );
     }
 
+    /// <summary>
+    /// Moves to the entry equal to value; a value not in the list leaves the index where it is.
+    /// </summary>
+    public void SetValue( T value )
+    {
+        int index = System.Array.IndexOf( m_Values, value );
+        if ( index >= 0 )
+        {
+            m_Index = index;
+            OnValueChanged();
+        }
+    }
+
     public static implicit operator T( DebugValueList<T> a )
     {
         return a.m_Values[a.m_Index];

@@ -18,9 +18,9 @@ public class EffectManager
         s_Effects[(int)CommonEffect.StaticModel] = new EffectWrapper(content_manager, "Shaders\\StaticModel");
         s_Effects[(int)CommonEffect.StaticModelDiffuseColour] = new EffectWrapper(content_manager, "Shaders\\StaticModelDiffuseColour");
 		s_Effects[(int)CommonEffect.StaticModelColour] = new EffectWrapper(content_manager, "Shaders\\StaticModelColour");
-        s_Effects[(int)CommonEffect.StaticModelNormal] = new EffectWrapper(content_manager, "Shaders\\StaticModelNormal");
+        s_Effects[(int)CommonEffect.StaticModelNormalSpec] = new EffectWrapper(content_manager, "Shaders\\StaticModelNormal");
         s_Effects[(int)CommonEffect.SkinnedModel] = new EffectWrapper(content_manager, "Shaders\\SkinnedModel");
-        s_Effects[(int)CommonEffect.SkinnedNormalModel] = new EffectWrapper(content_manager, "Shaders\\SkinnedNormalModel");
+        s_Effects[(int)CommonEffect.SkinnedModelNormalSpec] = new EffectWrapper(content_manager, "Shaders\\SkinnedNormalModel");
     }
 
     public static void Update(GameTime gameTime)
@@ -45,7 +45,7 @@ public class EffectManager
             // Skinned effects are skipped for World, which is left to the skinned model's own
             // draw.
             if ( lKeyValuePair.Key != (int)CommonEffect.SkinnedModel &&
-                 lKeyValuePair.Key != (int)CommonEffect.SkinnedNormalModel )
+                 lKeyValuePair.Key != (int)CommonEffect.SkinnedModelNormalSpec )
             {
                 lKeyValuePair.Value.SetParam("World", Matrix.Identity);
             }
@@ -82,14 +82,14 @@ public class EffectManager
             lKeyValuePair.Value.SetParam("SpecularPower", 16.0f);
             lKeyValuePair.Value.SetParam("Time", Time.GetTime());
             if (lKeyValuePair.Key != (int)CommonEffect.SkinnedModel &&
-                lKeyValuePair.Key != (int)CommonEffect.SkinnedNormalModel)
+                lKeyValuePair.Key != (int)CommonEffect.SkinnedModelNormalSpec)
             {
                 lKeyValuePair.Value.SetParam("World", Matrix.Identity);
             }
             // Only these effects receive the skybox cubemap; the colour variants are not given it.
             if ( lKeyValuePair.Key == (int)CommonEffect.SkinnedModel ||
-                 lKeyValuePair.Key == (int)CommonEffect.SkinnedNormalModel ||
-                 lKeyValuePair.Key == (int)CommonEffect.StaticModelNormal ||
+                 lKeyValuePair.Key == (int)CommonEffect.SkinnedModelNormalSpec ||
+                 lKeyValuePair.Key == (int)CommonEffect.StaticModelNormalSpec ||
                  lKeyValuePair.Key == (int)CommonEffect.StaticModel)
             {
                 lKeyValuePair.Value.SetParam("SkyboxCubemap", Skybox.GetCubemapTexture());

@@ -201,7 +201,7 @@ public class GameModeHeadquarters : GameMode
                         // otherwise the menu opens at once.
                         if (s_JustLoadedProfile)
                         {
-                            if (Profile.GetCurrentProfile().m_SavePoint == SavePoint.FirstPlayThrough)
+                            if (Profile.GetCurrentProfile().m_SavePoint == SavePoint.HQ_PreConversation)
                             {
                                 StartIntroDialogue();
                             }
@@ -579,7 +579,7 @@ public class GameModeHeadquarters : GameMode
                     m_City.Update();
 
                     // Any answer other than waiting closes the trial message, including a cancel.
-                    if (GuiManager.GetConfirmComponent().GetResponse() != ConfirmComponent.Response.Waiting)
+                    if (GuiManager.GetConfirmComponent().GetResponse() != ConfirmComponent.Response.None)
                     {
                         m_HQMode = HeadQuartersMode.Outside;
                         m_TimeModeStarted = Time.GetTime();

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using SwampLib;
+using ParticleSystemTest;
 
 public class GraphicsManager
 {

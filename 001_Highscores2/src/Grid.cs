@@ -118,7 +118,7 @@ public class Grid
 							// No-go squares are crossed only when their cover has a non-neutral
 							// alliance. Neutral cover, and no-go squares whose m_DueTo is not
 							// Cover, bound the cursor area.
-							if( cov != null && cov.GetAlliance() != Alliance.Neutral )
+							if( cov != null && cov.GetAlliance() != Alliance.None )
 							{
 								bfs.Add(to_check);
 							}
@@ -425,7 +425,7 @@ public class Grid
 		return true;
 	}
 
-	public static bool GetLineOfSight( GridPosition lStart, GridPosition lEnd, TargetableObject exclude_object )
+	public static bool GetLineOfSight( GridPosition lStart, GridPosition lEnd, TargetableObject exclude_object = null )
 	{
 		List<GridPosition> line = GetBresenhamLine(lStart, lEnd);
 		foreach( GridPosition point in line )

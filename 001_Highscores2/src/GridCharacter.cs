@@ -191,7 +191,7 @@ public class GridCharacter : TargetableObject
         m_NumFootstepsTaken = 0;
 
         m_Abilities = new List<SpecialAbility>();
-        if (m_Type.AbilityType != SpecialAbilityType.Unknown)
+        if (m_Type.AbilityType != SpecialAbilityType.None)
         {
             m_Abilities.Add(new SpecialAbility(m_Type.AbilityType));
         }
@@ -926,7 +926,7 @@ public class GridCharacter : TargetableObject
 
             // lUpgrades must have at least UpgradeCategory.Num entries, and each count must not
             // exceed the length of that category's UPGRADE_VALUES row.
-            for (int ii = 0; ii < (int)UpgradeCategory.Num; ++ii)
+            for (int ii = 0; ii < (int)UpgradeCategory.Count; ++ii)
             {
                 int num_upgrades = lUpgrades[ii];
                 UpgradeCategory category = (UpgradeCategory)ii;

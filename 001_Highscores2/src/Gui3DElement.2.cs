@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using GridMap;
 
 /// <summary>
 /// Floating text marker that fades in, holds, then fades out, and reports itself dead once the

@@ -918,7 +918,7 @@ public class Mesh
                 MeshPartTag meshpart_tag = meshpart.Tag as MeshPartTag;
                 // Normally only semi-transparent parts are drawn. When the mesh is faded, opaque
                 // parts are drawn here too.
-                if ((meshpart_tag.m_RenderingType != MeshPartTag.RenderingType.SemiTransparent) &&
+                if ((meshpart_tag.m_RenderingType != MeshPartTag.RenderingType.Transparent) &&
                     (!allow_semi_transparent))
                 {
                     continue;
@@ -975,7 +975,7 @@ public class Mesh
 
         ModelTag mesh_tag = mesh.Tag as ModelTag;
 
-        EffectWrapper shadow_map_effect = EffectManager.GetEffect(CommonEffect.ShadowMap);
+        EffectWrapper shadow_map_effect = EffectManager.GetEffect(CommonEffect.StaticModel);
         shadow_map_effect.SetParam("World", m_Transform);
         //Draw model mesh parts
         for (int i = 0; i < mesh.Meshes.Count; ++i)

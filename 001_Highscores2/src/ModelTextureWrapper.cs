@@ -94,18 +94,18 @@ public class ModelTextureWrapper
     }
 
     /// <summary>
-    /// Picks a shader from how many texture parameters the part had: one gives Textured, two or
-    /// three give NMS_Phong, none gives Textured_Coloured.
+    /// Picks a shader from how many texture parameters the part had: one gives StaticModel, two or
+    /// three give StaticModelNormalSpec, none gives StaticModelColour.
     /// </summary>
     public CommonEffect GetEffectToUse(int mesh, int part)
     {
         int num_textures = GetNumTextures(mesh, part);
         switch (num_textures)
         {
-            case 1: return CommonEffect.Textured;
+            case 1: return CommonEffect.StaticModel;
             case 2:
-            case 3: return CommonEffect.NMS_Phong;
-            default: return CommonEffect.Textured_Coloured;
+            case 3: return CommonEffect.StaticModelNormalSpec;
+            default: return CommonEffect.StaticModelColour;
         }
     }
 }

@@ -65,9 +65,9 @@ public class Profile
 		m_EuroDollars				= 0;
 		m_Level						= 1;
 		m_SavePoint					= SavePoint.HQ;
-		m_LinaUpgrades				= new int[(int)UpgradeCategory.NumCategories];
-		m_ErrickUpgrades			= new int[(int)UpgradeCategory.NumCategories];
-		m_PaulUpgrades				= new int[(int)UpgradeCategory.NumCategories];
+		m_LinaUpgrades				= new int[(int)UpgradeCategory.Count];
+		m_ErrickUpgrades			= new int[(int)UpgradeCategory.Count];
+		m_PaulUpgrades				= new int[(int)UpgradeCategory.Count];
 		m_Inventory					= new Inventory();
 		m_Inventory.AddItem(		InventoryItemType.HealingPotion );
 		m_Inventory.AddItem(		InventoryItemType.HealingPotion );

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using GridMap;
 
 /// <summary>
 /// Ability with an action-point cost and a grid range; the type, set in the constructor, decides

@@ -3,8 +3,19 @@ using Microsoft.Xna.Framework;
 
 public class TALDEVANLogger
 {
+    private static TextWriterTraceListener s_Listener;
+
+    /// <summary>
+    /// Sends the log to standard error, once however often it is called.
+    /// </summary>
     public static void Init()
     {
+        if (s_Listener == null)
+        {
+            s_Listener = new TextWriterTraceListener(System.Console.Error);
+            Trace.Listeners.Add(s_Listener);
+            Trace.AutoFlush = true;
+        }
     }
 
     /// <summary>

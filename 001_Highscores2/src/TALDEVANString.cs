@@ -41,14 +41,12 @@ public class TALDEVANString
 	}
 
 	/// <summary>
-	/// Reads the builder's private string field through reflection, so GetString returns it without
-	/// a ToString copy. This relies on the .NET Framework field name. Set, Replace(string) and
-	/// Truncate re-read it afterwards.
+	/// Keeps a copy of the builder's current text in m_String. Set, Replace(string) and Truncate
+	/// refresh it afterwards; GetString always reads the builder.
 	/// </summary>
 	private void StoreStringReference()
 	{
-		m_String = (string)( m_StringBuilder.GetType().GetField( "m_StringValue", BindingFlags.NonPublic | BindingFlags.Instance))
-			.GetValue( m_StringBuilder );
+		m_String = m_StringBuilder.ToString();
 	}
 
 	public bool			Equals( string other_string )
@@ -388,7 +386,7 @@ public class TALDEVANString
 
 	public string		GetString()
 	{
-		return m_String;
+		return m_StringBuilder.ToString();
 	}
 	public StringBuilder GetStringBuilder()
 	{

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 
-using Engine;
 
 /// <summary>
 /// Anything that implements this interface is considered to be targetable; that is, can be shot or melee'd, and

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using AlmeTra;
+using SwampLib;
 
 /// <summary>
 /// Keeps track of all of the vibration sources in the game and combines them to create the
