@@ -59,7 +59,7 @@ static class CharacterTypes
     {
         // Read from Content\Types under the title folder; a missing file or bad XML throws out of
         // this method.
-        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "Content\\Types\\CharTypes.xml");
+        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "Content/Types/CharTypes.xml");
 
         FileStream myStream = File.OpenRead(fileSpec);
 
@@ -78,7 +78,7 @@ static class CharacterTypes
     {        
         // Writes three folders above the title location, and needs LoadTypes to have filled the
         // list first.
-        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "..\\..\\..\\CharTypes.xml");
+        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "../../../CharTypes.xml");
 
         // FileMode.Create overwrites an existing file.
         FileStream myStream = File.Open(fileSpec, FileMode.Create);

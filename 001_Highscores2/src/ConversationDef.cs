@@ -134,5 +134,5 @@ public class ConversationDef
 	[XmlArray("m_Lines")]
 	public		List<DialogueLineDef>	m_Lines;
 
-	static private string CONVERSATION_PATH = @"Content\Conversations\";
+	static private string CONVERSATION_PATH = @"Content/Conversations/";
 }

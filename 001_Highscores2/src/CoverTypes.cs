@@ -53,7 +53,7 @@ static class CoverTypes
 	{
 		// The path is relative to the title's install folder; a missing file throws out of
 		// LoadTypes.
-		String lXMLPath = System.IO.Path.Combine(StorageContainer.TitleLocation, "Content\\Types\\CoverTypes.xml");
+		String lXMLPath = System.IO.Path.Combine(StorageContainer.TitleLocation, "Content/Types/CoverTypes.xml");
         FileStream lFile = File.OpenRead( lXMLPath );
         XmlSerializer lDeserializer = new XmlSerializer( typeof( List<CoverType> ) );
 
@@ -67,7 +67,7 @@ static class CoverTypes
     static public void TestCreateXML()
     {
         // Writes three folders above the title location and overwrites any existing file.
-        String lXMLPath = System.IO.Path.Combine( StorageContainer.TitleLocation, "..\\..\\..\\CoverTypes.xml" );
+        String lXMLPath = System.IO.Path.Combine( StorageContainer.TitleLocation, "../../../CoverTypes.xml" );
         FileStream lFile = File.Open( lXMLPath, FileMode.Create );
 
          CoverType lCoverType1 = new CoverType();

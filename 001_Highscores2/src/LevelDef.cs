@@ -67,7 +67,7 @@ public class LevelDef
     public static LevelDef CreateFromFile(string lFileName)
     {                
         // Open a file stream
-        string lFile = Path.Combine(StorageContainer.TitleLocation, "Content\\Levels\\" + lFileName);
+        string lFile = Path.Combine(StorageContainer.TitleLocation, "Content/Levels/" + lFileName);
         // Reads from Content\Levels under the title location, while Save writes three folders up,
         // so a saved level is only seen here once it reaches the built content folder.
         Stream lStream = File.OpenRead(lFile);
@@ -132,7 +132,7 @@ public class LevelDef
     public void Save(string lFileName)
     {
         // Open a file stream
-        string lFile = Path.Combine(StorageContainer.TitleLocation, "..\\..\\..\\Content\\Levels\\" + lFileName);
+        string lFile = Path.Combine(StorageContainer.TitleLocation, "../../../Content/Levels/" + lFileName);
         // FileMode.Create overwrites any existing level file of the same name.
         Stream lStream = File.Open(lFile, FileMode.Create);
 

@@ -36,7 +36,7 @@ static class VehicleTypes
     {
         // Read from Content\Types under the title folder; a missing file or bad XML throws out of
         // this method.
-        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "Content\\Types\\VehicleTypes.xml");
+        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "Content/Types/VehicleTypes.xml");
 
         FileStream myStream = File.OpenRead(fileSpec);
 
@@ -55,7 +55,7 @@ static class VehicleTypes
     {
         // Writes three folders above the title location, and needs LoadTypes to have filled the
         // list first.
-        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "..\\..\\..\\VehicleTypes.xml");
+        string fileSpec = Path.Combine(StorageContainer.TitleLocation, "../../../VehicleTypes.xml");
 
         // FileMode.Create overwrites an existing file.
         FileStream myStream = File.Open(fileSpec, FileMode.Create);

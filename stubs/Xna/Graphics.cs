@@ -1,6 +1,7 @@
 // Stand-in for XNA Framework 3.1: graphics. It draws nothing; objects keep the state they are
 // given. SpriteBatch.DrawString collects the strings drawn in a frame, and GraphicsDevice.Present
-// writes them to standard output under "--- frame N" when they differ from the last frame printed.
+// writes them to standard output under "--- frame N" when they differ from the last frame printed
+// (a string drawn several times in a row, as a shadow or outline, shows once).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -179,7 +180,13 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             s_Frame++;
             StringBuilder sb = new StringBuilder();
-            foreach (string s in s_FrameText) sb.Append(s).Append('\n');
+            // A string drawn over itself (a shadow or an outline) shows once.
+            string previous = null;
+            foreach (string s in s_FrameText)
+            {
+                if (s != previous) sb.Append(s).Append('\n');
+                previous = s;
+            }
             s_FrameText.Clear();
             string text = sb.ToString();
             if (text != s_LastPrinted)
