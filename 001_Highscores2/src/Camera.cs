@@ -301,6 +301,8 @@ public class Camera
         if (!s_FocusCheckThreadRunning)
         {
             s_FocusCheckThread = new Thread(new ThreadStart(CheckBlockedCameraViewThread));
+            // A background thread, so the program ends when the game does.
+            s_FocusCheckThread.IsBackground = true;
             s_FocusCheckThread.Start();
             s_FocusCheckThreadRunning = true;
         }

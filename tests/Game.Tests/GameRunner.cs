@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+/// <summary>
+/// Starts the game's Program.Main (Game.dll) as a user does, with the pad lines given on standard
+/// input, in a fresh working folder (so saves start empty), and returns the screen text it
+/// printed. The game keeps static state, so each run gets a process of its own.
+/// </summary>
+public static class GameRunner
+{
+    public const string ToMainMenu = "wait 9\nA\nwait 3\n";
+
+    public static string Run(string padLines)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Game.dll") + "\"");
+        start.WorkingDirectory = folder;
+        start.RedirectStandardInput = true;
+        start.RedirectStandardOutput = true;
+        start.RedirectStandardError = true;
+        using (Process game = Process.Start(start))
+        {
+            game.ErrorDataReceived += (s, e) => { };
+            game.BeginErrorReadLine();
+            game.StandardInput.Write(padLines);
+            game.StandardInput.Close();
+            string screen = game.StandardOutput.ReadToEnd();
+            Assert.True(game.WaitForExit(120000), "the game did not end");
+            Directory.Delete(folder, true);
+            return screen;
+        }
+    }
+}
+
+[CollectionDefinition("Game", DisableParallelization = true)]
+public class GameCollection { }
