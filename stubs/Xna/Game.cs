@@ -203,7 +203,9 @@ namespace Microsoft.Xna.Framework
             PreferredBackBufferWidth = 1280;
             PreferredBackBufferHeight = 720;
         }
-        public GraphicsDevice GraphicsDevice { get; private set; }
+        GraphicsDevice m_Device;
+        /// <summary>Made when the game runs, or when first asked for.</summary>
+        public GraphicsDevice GraphicsDevice { get { CreateDevice(); return m_Device; } }
         public SurfaceFormat PreferredBackBufferFormat { get; set; }
         public int PreferredBackBufferWidth { get; set; }
         public int PreferredBackBufferHeight { get; set; }
@@ -216,8 +218,8 @@ namespace Microsoft.Xna.Framework
         public void ToggleFullScreen() { IsFullScreen = !IsFullScreen; }
         internal void CreateDevice()
         {
-            if (GraphicsDevice == null)
-                GraphicsDevice = new GraphicsDevice(PreferredBackBufferWidth, PreferredBackBufferHeight, PreferredBackBufferFormat, PreferredDepthStencilFormat);
+            if (m_Device == null)
+                m_Device = new GraphicsDevice(PreferredBackBufferWidth, PreferredBackBufferHeight, PreferredBackBufferFormat, PreferredDepthStencilFormat);
         }
     }
 }
