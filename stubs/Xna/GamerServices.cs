@@ -1,5 +1,6 @@
 // Stand-in for XNA Framework 3.1: GamerServices. Nobody is signed in at start; Guide.ShowSignIn
-// signs in one local, non-guest gamer on PlayerIndex.One whose gamertag is the machine's user name.
+// signs in one local, non-guest gamer on PlayerIndex.One whose gamertag is the machine's user name
+// (with more panes, one more gamer a pad, the pad's number after the name).
 // Guide.IsTrialMode is true (unpaid) unless a test sets Guide.SimulateTrialMode = false;
 // ShowMarketplace buys nothing. The storage device selector completes at once.
 using System;
@@ -48,7 +49,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal static void SignIn(PlayerIndex index)
         {
             if (s_Gamers[index] != null) return;
-            SignedInGamer g = new SignedInGamer(Environment.UserName, index);
+            SignedInGamer g = new SignedInGamer(index == PlayerIndex.One ? Environment.UserName : Environment.UserName + " " + ((int)index + 1), index);
             s_Gamers.Set(index, g);
             if (SignedIn != null) SignedIn(null, new SignedInEventArgs(g));
         }
@@ -90,7 +91,11 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static bool IsTrialMode { get { return SimulateTrialMode; } }
         public static bool IsVisible { get { return false; } }
 
-        public static void ShowSignIn(int paneCount, bool onlineOnly) { SignedInGamer.SignIn(PlayerIndex.One); }
+        /// <summary>Signs in a gamer on each of the first paneCount pads (the game asks for one).</summary>
+        public static void ShowSignIn(int paneCount, bool onlineOnly)
+        {
+            for (int i = 0; i < paneCount && i < 4; i++) SignedInGamer.SignIn((PlayerIndex)i);
+        }
         public static void ShowMarketplace(PlayerIndex player) { }
 
         class Completed : IAsyncResult
