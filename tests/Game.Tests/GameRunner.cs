@@ -14,9 +14,24 @@ public static class GameRunner
 
     public static string Run(string padLines)
     {
+        return Run(padLines, false, null);
+    }
+
+    /// <summary>
+    /// fullVersion starts the game through the test host that turns trial mode off; save is a file
+    /// under Data/ put in place as the profile's Profile.sav first.
+    /// </summary>
+    public static string Run(string padLines, bool fullVersion, string save)
+    {
         string folder = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Game.dll") + "\"");
+        if (save != null)
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Storage", "Miasma"));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", save), Path.Combine(folder, "Storage", "Miasma", "Profile.sav"));
+        }
+        string program = fullVersion ? "FullVersionHost.dll" : "Game.dll";
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, program) + "\"");
         start.WorkingDirectory = folder;
         start.RedirectStandardInput = true;
         start.RedirectStandardOutput = true;
