@@ -71,6 +71,11 @@ public class DebugItemBasicValue : DebugItem
 			m_Value.Increment();
 		}
 	}
+
+	public override void Select()
+	{
+		m_Value.Select();
+	}
 }
 
 public class DebugItemFunction : DebugItem
