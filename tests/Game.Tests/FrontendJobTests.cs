@@ -49,4 +49,21 @@ public class FrontendJobTests
         Assert.True(start > select, screen);
         Assert.Contains("Mission 1. The patrol is ahead of us.", screen);
     }
+
+    [Fact]
+    public void CreditsScrollAndBLeavesThem()
+    {
+        string screen = GameRunner.Run(GameRunner.ToMainMenu + "DPadDown\nwait 1\nDPadDown\nwait 1\nDPadDown\nwait 1\nA\nwait 4\nB\nwait 2\n");
+        int credits = screen.IndexOf("Progamming and Design");
+        Assert.True(credits >= 0, screen);
+        Assert.True(screen.IndexOf("New Story\nContinue Story", credits) > credits, screen);
+    }
+
+    [Fact]
+    public void PurchasingFromTheTrialBuysNothing()
+    {
+        string screen = GameRunner.Run(GameRunner.ToMainMenu + "Y\nwait 2\n");
+        string afterY = screen.Substring(screen.LastIndexOf("--- frame"));
+        Assert.Contains("Purchase Full Version", afterY);
+    }
 }
