@@ -25,4 +25,13 @@ public class FullVersionJobTests
         Assert.Contains("New Game\nView Highscores", screen);
         Assert.Contains("This is the arena. They will keep coming, wave\nafter wave.", screen);
     }
+
+    [Fact]
+    public void ViewHighscoresShowsTheTableAndBClosesIt()
+    {
+        string screen = GameRunner.Run(GameRunner.ToMainMenu + "DPadDown\nwait 1\nA\nwait 2\nDPadDown\nwait 1\nA\nwait 4\nB\nwait 2\n", true, Save);
+        int table = screen.IndexOf("Position\nGamertag\nScore\nDate\n1.\n-");
+        Assert.True(table >= 0, screen);
+        Assert.True(screen.IndexOf("New Game\nView Highscores", table) > table, screen);
+    }
 }
