@@ -21,4 +21,14 @@ public class MissionJobTests
         Assert.True(screen.IndexOf("Welcome back. Get ready for mission 2.", debrief) > debrief, screen);
         Assert.DoesNotContain("Autosaving", screen);
     }
+
+    [Fact]
+    public void TheFullVersionAutosavesOnArrivalAtHeadquarters()
+    {
+        string screen = GameRunner.Run(ToMission + CompleteLevel +
+            "A\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 10\nA\nwait 3\nA\nwait 3\n", true, null);
+        int save = screen.IndexOf("Autosaving, please wait...");
+        Assert.True(save >= 0, screen);
+        Assert.True(screen.IndexOf("Welcome back. Get ready for mission 2.", save) > save, screen);
+    }
 }
