@@ -31,4 +31,47 @@ public class MissionJobTests
         Assert.True(save >= 0, screen);
         Assert.True(screen.IndexOf("Welcome back. Get ready for mission 2.", save) > save, screen);
     }
+
+    /// <summary>From the mission start through its conversation (Up and A pick the first answer),
+    /// the objectives and the two tutorial boxes to the first turn, with Lina selected.</summary>
+    const string ToFirstTurnWithLinaSelected = ToMission +
+        "A\nwait 3\nA\nwait 3\nA\nwait 3\nDPadUp\nwait 2\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\n";
+
+    /// <summary>Two squares forward with the left stick, then A moves her there.</summary>
+    const string MoveTwoSquares = "LeftThumbstickUp\nwait 1\nLeftThumbstickUp\nwait 1\nA\nwait 6\n";
+
+    /// <summary>Past the enemy's line, select her again, RB to the next target and A shoots.</summary>
+    const string Attack = "A\nwait 3\nA\nwait 3\nA\nwait 3\nRightShoulder\nwait 2\nA\nwait 8\n";
+
+    [Fact]
+    public void MoveCostsTheRouteApAndSpottingAnEnemyStartsItsConversation()
+    {
+        string screen = GameRunner.Run(ToFirstTurnWithLinaSelected + MoveTwoSquares);
+        int start = screen.IndexOf("Turn 1\nPlayer Phase");
+        Assert.True(start >= 0, screen);
+        int move = screen.IndexOf("12 - 2 AP", start);
+        Assert.True(move > start, screen);
+        Assert.True(screen.IndexOf("Intruders! Open fire!", move) > move, screen);
+    }
+
+    [Fact]
+    public void AttackShowsItsEstimateThenTheDamageDone()
+    {
+        string screen = GameRunner.Run(ToFirstTurnWithLinaSelected + MoveTwoSquares + Attack);
+        int estimate = screen.IndexOf("Est. Damage:");
+        Assert.True(estimate >= 0, screen);
+        Assert.Matches("\n-[0-9]+\n", screen.Substring(estimate));
+        Assert.Contains("6/12", screen.Substring(estimate));
+    }
+
+    [Fact]
+    public void EndTurnAsksThenTheEnemyPhasePlaysThenTurnTwo()
+    {
+        string screen = GameRunner.Run(ToFirstTurnWithLinaSelected + MoveTwoSquares + Attack + "Y\nwait 2\nA\nwait 20\n");
+        int ask = screen.IndexOf("Some characters still have remaining AP.");
+        Assert.True(ask >= 0, screen);
+        int enemy = screen.IndexOf("Enemy Phase", ask);
+        Assert.True(enemy > ask, screen);
+        Assert.True(screen.IndexOf("Turn 2", enemy) > enemy, screen);
+    }
 }
