@@ -74,4 +74,18 @@ public class MissionJobTests
         Assert.True(enemy > ask, screen);
         Assert.True(screen.IndexOf("Turn 2", enemy) > enemy, screen);
     }
+
+    [Fact]
+    public void UsingAnItemSpendsApAndTakesItFromTheInventory()
+    {
+        // Y lists the items; Down then Up highlights the healing potion, A picks it, A uses it on
+        // the target under the cursor (Lina); then A selects her again and Y lists what is left.
+        string screen = GameRunner.Run(ToFirstTurnWithLinaSelected +
+            "Y\nwait 3\nDPadDown\nwait 2\nDPadUp\nwait 2\nA\nwait 3\nA\nwait 5\nA\nwait 3\nY\nwait 3\n");
+        int list = screen.IndexOf("Select Item\nHealing Potion (2)\nAP Cost: 2");
+        Assert.True(list >= 0, screen);
+        int used = screen.IndexOf("10/12", list);
+        Assert.True(used > list, screen);
+        Assert.True(screen.IndexOf("Healing Potion (1)", used) > used, screen);
+    }
 }
