@@ -88,4 +88,16 @@ public class MissionJobTests
         Assert.True(used > list, screen);
         Assert.True(screen.IndexOf("Healing Potion (1)", used) > used, screen);
     }
+
+    [Fact]
+    public void PauseMenuReturnsToTheTitleAfterItsConfirm()
+    {
+        // Start pauses; Up wraps to Return to Main Menu; A asks, A confirms.
+        string screen = GameRunner.Run(ToFirstTurnWithLinaSelected + "Start\nwait 2\nDPadUp\nwait 1\nA\nwait 2\nA\nwait 20\n");
+        int pause = screen.IndexOf("Resume\nObjectives\nOptions\nRestart Mission\nReturn to Main Menu\nPause");
+        Assert.True(pause >= 0, screen);
+        int ask = screen.IndexOf("All progress made on this level will be lost.", pause);
+        Assert.True(ask > pause, screen);
+        Assert.True(screen.IndexOf("Press Start", ask) > ask, screen);
+    }
 }
