@@ -17,7 +17,6 @@ public class TALDEVANString
 	private const int		MAX_CAPACITY	= 256;
 
 	public StringBuilder	m_StringBuilder;
-	public String			m_String;
 	/// <summary>
 	/// Digit scratch space shared by every instance. It holds 16 chars, so minDigits must stay at
 	/// or below 16.
@@ -27,26 +26,14 @@ public class TALDEVANString
 	public TALDEVANString()
 	{
 		m_StringBuilder = new StringBuilder( MAX_CAPACITY, MAX_CAPACITY );
-		StoreStringReference();
 	}
 	public TALDEVANString( string start_string )
 	{
 		m_StringBuilder = new StringBuilder( start_string, MAX_CAPACITY );
-		StoreStringReference();
 	}
 	public TALDEVANString( TALDEVANString start_string )
 	{
 		m_StringBuilder = new StringBuilder( start_string.GetString(), MAX_CAPACITY );
-		StoreStringReference();
-	}
-
-	/// <summary>
-	/// Keeps a copy of the builder's current text in m_String. Set, Replace(string) and Truncate
-	/// refresh it afterwards; GetString always reads the builder.
-	/// </summary>
-	private void StoreStringReference()
-	{
-		m_String = m_StringBuilder.ToString();
 	}
 
 	public bool			Equals( string other_string )
@@ -90,7 +77,6 @@ public class TALDEVANString
 	{
 		m_StringBuilder.Remove( 0, m_StringBuilder.Length );
 		m_StringBuilder.Append( text );
-		StoreStringReference();
 	}
 	public void			Set( TALDEVANString text )
 	{
@@ -99,7 +85,6 @@ public class TALDEVANString
 	public void			Replace( string old_substring, string new_substring )
 	{
 		m_StringBuilder.Replace( old_substring, new_substring );
-		StoreStringReference();
 	}
 	public int			Length()
 	{
@@ -114,7 +99,7 @@ public class TALDEVANString
 		// A position past the end returns '\0' instead of throwing.
 		if( pos < m_StringBuilder.Length )
 		{
-			return GetString()[pos];
+			return m_StringBuilder[pos];
 		}
 		return '\0';
 	}
@@ -126,8 +111,7 @@ public class TALDEVANString
 		if( new_length < m_StringBuilder.Length )
 		{
 			m_StringBuilder.Remove( new_length, m_StringBuilder.Length - new_length );
-			StoreStringReference();
-		}
+			}
 	}
 	public void			Replace( char old_char, char new_char, int start_index, int count )
 	{

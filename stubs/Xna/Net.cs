@@ -1,6 +1,6 @@
-// Stand-in for XNA Framework 3.1: Net. There is no Xbox LIVE or system link behind it: Find finds no
-// session; a created session holds this machine's signed-in local gamers, and data a gamer sends is
-// delivered in process to the other local gamers of the session.
+// Stand-in for XNA Framework 3.1: Net. There is no Xbox LIVE or system link behind it: a created
+// session holds this machine's signed-in local gamers, and data a gamer sends is delivered in process
+// to the other local gamers of the session.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,15 +10,6 @@ namespace Microsoft.Xna.Framework.Net
 {
     public enum NetworkSessionType { Local, SystemLink, PlayerMatch, Ranked }
     [Flags] public enum SendDataOptions { None = 0, Reliable = 1, InOrder = 2, ReliableInOrder = 3 }
-
-    public class NetworkSessionProperties { }
-
-    public class AvailableNetworkSessionCollection : List<AvailableNetworkSession>, IDisposable
-    {
-        public void Dispose() { }
-    }
-
-    public class AvailableNetworkSession { }
 
     public class PacketWriter : BinaryWriter
     {
@@ -134,11 +125,6 @@ namespace Microsoft.Xna.Framework.Net
         {
             if (Gamer.SignedInGamers.Count == 0) throw new InvalidOperationException("No gamer is signed in");
             return new NetworkSession(type);
-        }
-
-        public static AvailableNetworkSessionCollection Find(NetworkSessionType type, int maxLocalGamers, NetworkSessionProperties properties)
-        {
-            return new AvailableNetworkSessionCollection();
         }
 
         /// <summary>Raises GamerJoined for gamers that joined since the last update.</summary>

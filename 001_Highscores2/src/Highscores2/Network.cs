@@ -8,9 +8,9 @@ namespace Highscores2
 {
     /// <summary>
     /// Shares high scores with other gamers, attached to the game as a component. ShareSomeHighscores
-    /// joins a session that is found, or creates one; each local gamer sends the stored scores to
-    /// the others as they join, and scores received are added to Storage as from the network. The
-    /// session is closed after SHARE_SECONDS.
+    /// creates a session; the stored scores are sent to each gamer of another machine as they join,
+    /// and scores received are added to Storage as from the network. The session is closed after
+    /// SHARE_SECONDS.
     /// </summary>
     public class Network : GameComponent
     {
@@ -62,10 +62,7 @@ namespace Highscores2
             if (session != null || Gamer.SignedInGamers.Count == 0)
                 return;
 
-            using (AvailableNetworkSessionCollection found = NetworkSession.Find(NetworkSessionType.SystemLink, 1, null))
-            {
-                session = NetworkSession.Create(NetworkSessionType.SystemLink, 1, MAX_GAMERS);
-            }
+            session = NetworkSession.Create(NetworkSessionType.SystemLink, 1, MAX_GAMERS);
             session.GamerJoined += OnGamerJoined;
             session.GamerLeft += OnGamerLeft;
             sessionEndTicks = Timing.NowTicks + TimeSpan.FromSeconds(SHARE_SECONDS).Ticks;
@@ -108,20 +105,18 @@ namespace Highscores2
         }
 
         /// <summary>
-        /// Each local gamer sends every stored score to the gamers in the session.
+        /// Sends every stored score to a gamer, once, from the first local gamer: the local gamers
+        /// share this Storage, so one sender is enough.
         /// </summary>
-        private void SendHighscores()
+        private void SendHighscores(NetworkGamer recipient)
         {
             Highscore[] scores = Storage.Instance.QueryHighscores(null, null, null, null, int.MaxValue);
-            foreach (LocalNetworkGamer gamer in session.LocalGamers)
-            {
-                writer.Write(PACKET_HIGHSCORES);
-                writer.Write(scores.Length);
-                WriteMarshal marshal = new WriteMarshal(writer);
-                foreach (Highscore score in scores)
-                    score.MarshalThrough(marshal);
-                gamer.SendData(writer, SendDataOptions.ReliableInOrder);
-            }
+            writer.Write(PACKET_HIGHSCORES);
+            writer.Write(scores.Length);
+            WriteMarshal marshal = new WriteMarshal(writer);
+            foreach (Highscore score in scores)
+                score.MarshalThrough(marshal);
+            session.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder, recipient);
         }
 
         private void ReceiveHighscores(LocalNetworkGamer player, PacketReader reader, NetworkGamer sender, byte type)
@@ -138,7 +133,9 @@ namespace Highscores2
 
         private void OnGamerJoined(object sender, GamerJoinedEventArgs e)
         {
-            SendHighscores();
+            // Gamers of this machine already hold these scores.
+            if (!e.Gamer.IsLocal)
+                SendHighscores(e.Gamer);
             if (GamerJoined != null)
                 GamerJoined(this, new GamerEventArgs(e.Gamer));
         }
