@@ -1,7 +1,8 @@
 // Stand-in for XNA Framework 3.1: input. The pad on PlayerIndex.One is connected and driven by
 // standard input, one line at a time: a line of Buttons names presses them together for a few
-// frames, then releases them; "wait N" idles N seconds. When standard input ends, the game exits
-// after the last presses. Other pads are not connected; keyboard and mouse report nothing pressed.
+// frames, then releases them; "wait N" idles N seconds; "signout" signs player one out (as from the
+// guide). When standard input ends, the game exits after the last presses. Other pads are not
+// connected; keyboard and mouse report nothing pressed.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -139,6 +140,11 @@ namespace Microsoft.Xna.Framework.Input
                     double secs = words.Length > 1 ? double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1;
                     s_FramesLeft = Math.Max(1, (int)Math.Round(secs / frame.TotalSeconds));
                     return;
+                }
+                if (words[0] == "signout")
+                {
+                    GamerServices.SignedInGamer.SignOut(PlayerIndex.One);
+                    continue;
                 }
                 Buttons down = 0;
                 foreach (string w in words)

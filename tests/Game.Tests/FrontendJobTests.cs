@@ -66,4 +66,13 @@ public class FrontendJobTests
         string afterY = screen.Substring(screen.LastIndexOf("--- frame"));
         Assert.Contains("Purchase Full Version", afterY);
     }
+
+    [Fact]
+    public void SigningOutReturnsToTheTitleWithAMessage()
+    {
+        string screen = GameRunner.Run(GameRunner.ToMainMenu + "signout\nwait 9\n");
+        int message = screen.IndexOf("The current player was signed out");
+        Assert.True(message >= 0, screen);
+        Assert.True(screen.LastIndexOf("Press Start") > message, screen);
+    }
 }
