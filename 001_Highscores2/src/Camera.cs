@@ -350,17 +350,21 @@ public class Camera
             s_OcclusionObjects.Clear();
             if (CoverManager.GetAllVisibleCover() != null)
             {
-                foreach(Cover cover in CoverManager.GetAllVisibleCover())
+                // By index: the main thread sorts these lists in place meanwhile, which .NET's
+                // list enumerator refuses (XNA's framework did not count a sort as a change).
+                List<Cover> visible_cover = CoverManager.GetAllVisibleCover();
+                for (int i = 0; i < visible_cover.Count; ++i)
                 {
-                    s_OcclusionObjects.Add(cover);
+                    s_OcclusionObjects.Add(visible_cover[i]);
                 }
             }
 
             if (VehicleManager.GetAllVehicles() != null)
             {
-                foreach (Vehicle vehicle in VehicleManager.GetAllVehicles())
+                List<Vehicle> vehicles = VehicleManager.GetAllVehicles();
+                for (int i = 0; i < vehicles.Count; ++i)
                 {
-                    s_OcclusionObjects.Add(vehicle);
+                    s_OcclusionObjects.Add(vehicles[i]);
                 }
             }
 
