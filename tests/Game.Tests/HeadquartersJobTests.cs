@@ -2,7 +2,8 @@ using Xunit;
 
 /// <summary>
 /// Headquarters in the full version, reached by Continue Story with a level 2 save (1000 ED, 500
-/// EXP, one healing potion); its menu opens on Manage Characters.
+/// EXP, one healing potion, Lina's Ability Charge fully upgraded); its menu opens on Manage
+/// Characters, and that on Lina's Health.
 /// </summary>
 [Collection("Game")]
 public class HeadquartersJobTests
@@ -23,6 +24,19 @@ public class HeadquartersJobTests
     }
 
     [Fact]
+    public void UpgradesAreRefusedWithoutEnoughExpAndWhenFullyUpgraded()
+    {
+        // Health for 200 leaves 300, short of the next 350; A closes that, Up wraps to Ability
+        // Charge.
+        string screen = Run("A\nwait 3\nA\nwait 2\nA\nwait 3\nA\nwait 2\nA\nwait 2\nDPadUp\nwait 1\nA\nwait 2\n");
+        int bought = screen.IndexOf("Current EXP: 300");
+        Assert.True(bought >= 0, screen);
+        int short_of_exp = screen.IndexOf("You do not have enough EXP to acquire this upgrade.", bought);
+        Assert.True(short_of_exp > bought, screen);
+        Assert.True(screen.IndexOf("This character is already fully upgraded in this", short_of_exp) > short_of_exp, screen);
+    }
+
+    [Fact]
     public void BuyingAnItemSpendsEdAndAddsIt()
     {
         string screen = Run("DPadDown\nwait 1\nA\nwait 3\nA\nwait 2\nA\nwait 3\n");
@@ -40,13 +54,20 @@ public class HeadquartersJobTests
     }
 
     [Fact]
-    public void ContinueStoryLeavesForTheNextMission()
+    public void ContinueStoryLeavesForTheNextMissionWhereTheUpgradeShows()
     {
-        string screen = Run("DPadUp\nwait 1\nA\nwait 2\nA\nwait 4\nA\nwait 20\n");
+        // Lina's Health +10 is bought and B leaves the upgrades; Up, A, A leave headquarters; A
+        // through the outro, the mission's start and its objectives; in the first turn B drops
+        // Paul and LB moves to Lina.
+        string screen = Run("A\nwait 3\nA\nwait 2\nA\nwait 3\nB\nwait 2\nDPadUp\nwait 1\nA\nwait 2\nA\nwait 4\n" +
+            "A\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\nA\nwait 3\n" +
+            "wait 10\nB\nwait 2\nLeftShoulder\nwait 2\n");
         int leave = screen.IndexOf("Leave headquarters and start next mission?");
         Assert.True(leave >= 0, screen);
         int outro = screen.IndexOf("Good luck out there.", leave);
         Assert.True(outro > leave, screen);
-        Assert.True(screen.IndexOf("Mission 2. Check the objectives and move out.", outro) > outro, screen);
+        int mission = screen.IndexOf("Mission 2. Check the objectives and move out.", outro);
+        Assert.True(mission > outro, screen);
+        Assert.True(screen.IndexOf("Lina\nHealth\n90/90", mission) > mission, screen);
     }
 }
