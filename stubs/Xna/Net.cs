@@ -1,6 +1,6 @@
 // Stand-in for XNA Framework 3.1: Net. There is no Xbox LIVE or system link behind it: a created
 // session holds this machine's signed-in local gamers, and data a gamer sends is delivered in process
-// to the other local gamers of the session.
+// to the other local gamers of the session. Creating and closing a session is noted on standard error.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -124,7 +124,9 @@ namespace Microsoft.Xna.Framework.Net
         public static NetworkSession Create(NetworkSessionType type, int maxLocalGamers, int maxGamers)
         {
             if (Gamer.SignedInGamers.Count == 0) throw new InvalidOperationException("No gamer is signed in");
-            return new NetworkSession(type);
+            NetworkSession session = new NetworkSession(type);
+            Console.Error.WriteLine("net: " + type + " session created with " + session.LocalGamers.Count + " local gamer(s); no other machine joins");
+            return session;
         }
 
         /// <summary>Raises GamerJoined for gamers that joined since the last update.</summary>
@@ -139,6 +141,7 @@ namespace Microsoft.Xna.Framework.Net
         {
             if (IsDisposed) return;
             IsDisposed = true;
+            Console.Error.WriteLine("net: session closed");
             foreach (NetworkGamer g in AllGamers) if (GamerLeft != null) GamerLeft(this, new GamerLeftEventArgs(g));
         }
     }
