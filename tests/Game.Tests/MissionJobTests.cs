@@ -5,9 +5,13 @@ public class MissionJobTests
 {
     const string ToMission = GameRunner.ToMainMenu + "A\nwait 1\nA\nwait 14\n";
 
-    /// <summary>Gameplay/CompleteLevel from the debug menu: Back, Up twice to Gameplay/, A, then
-    /// down to CompleteLevel and A; Back closes the menu.</summary>
-    const string CompleteLevel = "Back\nwait 2\nDPadUp\nwait 1\nDPadUp\nwait 1\nA\nwait 1\n" +
+    /// <summary>Back opens the debug menu; Up twice to Gameplay/ (in a mission before any move),
+    /// A opens it.</summary>
+    const string ToGameplayDebugMenu = "Back\nwait 2\nDPadUp\nwait 1\nDPadUp\nwait 1\nA\nwait 1\n";
+
+    /// <summary>Gameplay/CompleteLevel from the debug menu: down to CompleteLevel and A; Back
+    /// closes the menu.</summary>
+    const string CompleteLevel = ToGameplayDebugMenu +
         "DPadDown\nDPadDown\nDPadDown\nDPadDown\nDPadDown\nDPadDown\nDPadDown\nwait 1\nA\nwait 1\nBack\nwait 4\n";
 
     [Fact]
@@ -97,7 +101,7 @@ public class MissionJobTests
         // shoot eight times (A on the lead, RB to the nearest living enemy, A): damage is rolled,
         // and the patrol falls in four to seven. The presses left over, and A after that, go
         // through the end conversation, the debriefing and the headquarters intro.
-        const string infiniteAp = "Back\nwait 2\nDPadUp\nwait 1\nDPadUp\nwait 1\nA\nwait 1\nA\nwait 1\n" +
+        const string infiniteAp = ToGameplayDebugMenu + "A\nwait 1\n" +
             "DPadDown\nwait 1\nDPadDown\nwait 1\nDPadDown\nwait 1\nA\nwait 1\nBack\nwait 2\n";
         const string shot = "A\nwait 3\nRightShoulder\nwait 2\nA\nwait 8\n";
         string screen = GameRunner.Run(ToFirstTurnWithTheLeadSelected + infiniteAp + MoveTwoSquares + Attack +
@@ -118,7 +122,7 @@ public class MissionJobTests
         // Lina's EMP Stun), A picks it, RB moves to the first target, A uses it; LB brings the
         // cursor back to the lead.
         string screen = GameRunner.Run(ToFirstTurnWithTheLeadSelected +
-            "Back\nwait 2\nDPadUp\nwait 1\nDPadUp\nwait 1\nA\nwait 1\nDPadDown\nwait 1\nA\nwait 1\nBack\nwait 2\n" +
+            ToGameplayDebugMenu + "DPadDown\nwait 1\nA\nwait 1\nBack\nwait 2\n" +
             "X\nwait 3\nA\nwait 3\nRightShoulder\nwait 2\nA\nwait 5\nLeftShoulder\nwait 2\n");
         int list = screen.IndexOf("Select Ability");
         Assert.True(list >= 0, screen);
