@@ -83,7 +83,8 @@ public class AStarGridSearch
         s_ClosedNodes.Add(startNode);
 
         //(Step 4) Look at the open list and find the tile with the lowest cost and call it the current tile
-        GridPositionNode current_node = GetCheapestOpenNode();
+        // A start that is the end is the whole route.
+        GridPositionNode current_node = start.Equals(end) ? startNode : GetCheapestOpenNode();
         while(current_node != null)   //(Step 6) Repeat steps 3-5 until the destination tile is put on the closed list (meaning the route path has been found) or there are no more open tiles, in which case the destination is not reachable. This can happen if it or another tile completely surrounds by blocking tiles.
         {
             // The route is built by walking parents from the end, then reversed so that it starts

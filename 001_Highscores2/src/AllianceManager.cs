@@ -179,9 +179,9 @@ public class AllianceManager
                     for (int i = 1; i < m_Targets.Count; ++i)
                     {
                         int newDist = m_CurrentCharacter.GetGridPosition().GridDistanceInt(m_Targets[i].GetGridPosition());
-                        // A closer target is only taken if it is in cover from the shooter.
-                        // Otherwise the first listed target stays chosen, whatever its distance.
-                        if (newDist < distI && m_Targets[i].IsInCover(m_CurrentCharacter.GetGridPosition()))
+                        // A closer target is only taken if it is not in cover from the shooter,
+                        // since the burst only hurts targets out of cover.
+                        if (newDist < distI && !m_Targets[i].IsInCover(m_CurrentCharacter.GetGridPosition()))
                         {
                             m_CurrentTarget = m_Targets[i];
                             distI = newDist;

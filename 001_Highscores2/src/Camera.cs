@@ -270,9 +270,11 @@ public class Camera
                 s_FocusRays.Clear();
                 s_FocusDistances.Clear();
 
-                // Assumes a current game mode exists; unlike the other callers this path does no
-                // null check.
-                GameModeManager.GetCurrentMode().GetGridFocus(s_FocusPositions);
+                // With no current game mode there is nothing to focus on.
+                if (GameModeManager.GetCurrentMode() != null)
+                {
+                    GameModeManager.GetCurrentMode().GetGridFocus(s_FocusPositions);
+                }
                 s_FocusIntersectionCameraPoint = s_FocusCameraPosition; //intersection line visualization 
                 s_FocusIntersectionPoint = Vector3.Zero; //intersection line visualization 
 
@@ -340,10 +342,15 @@ public class Camera
                 s_FocusCheckDataInUse = true;
             }
 
-            // A loading mode ends the thread outright; StartFocusChecks must be called again
-            // afterwards to resume checks.
+            // A loading mode ends the thread outright, releasing the data and the running flag;
+            // StartFocusChecks must be called again afterwards to resume checks.
             if (GameModeManager.GetCurrentMode() != null && GameModeManager.GetCurrentMode().IsLoading())
             {
+                lock (s_FocusCheckDataLockObject)
+                {
+                    s_FocusCheckDataInUse = false;
+                }
+                s_FocusCheckThreadRunning = false;
                 return;
             }
 

@@ -58,19 +58,16 @@ static class CharacterTypes
     public static void LoadTypes()
     {
         // Read from Content\Types under the title folder; a missing file or bad XML throws out of
-        // this method.
+        // this method, and the file is closed either way.
         string fileSpec = Path.Combine(StorageContainer.TitleLocation, "Content/Types/CharTypes.xml");
 
-        FileStream myStream = File.OpenRead(fileSpec);
+        using FileStream myStream = File.OpenRead(fileSpec);
 
         XmlSerializer myDeserializer = new XmlSerializer(typeof(List<CharacterType>));
 
         // All later lookups use this list; calling them before LoadTypes throws because the list
         // is null.
         mCharTypes = (List<CharacterType>)myDeserializer.Deserialize(myStream);
-
-        myStream.Close();
-
     }
 
     // For testing purposes to create a base xml file

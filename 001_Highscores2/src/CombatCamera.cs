@@ -43,8 +43,12 @@ public class CombatCamera : Camera
 
         // Work out a nice distance and centre to point the camera at
         Vector3 lSourceToTargetVector = m_Target2.GetMesh().GetPosition() - m_Target1.GetMesh().GetPosition();
-        // If both targets share a position, the vector is zero and normalising gives NaN, which
-        // spreads to the camera.
+        // If both targets share a position (a self-targeted action), a short step along the
+        // shooter's facing stands in, as a zero vector would normalise to NaN.
+        if (lSourceToTargetVector == Vector3.Zero)
+        {
+            lSourceToTargetVector = m_Target1.GetMesh().GetTransform().Forward * 0.01f;
+        }
         Vector3 lSourceToTargetVectorNormalised = lSourceToTargetVector;
         lSourceToTargetVectorNormalised.Normalize();
         float lSourceToTargetDistance = lSourceToTargetVector.Length();

@@ -152,8 +152,7 @@ public class CombatInfoComponent : GuiComponent
     }
 
     /// <summary>
-    /// Reloading drops every bar, but the active count is not reset, so Clear or Show must run
-    /// before anything else is added.
+    /// Reloading drops every bar, and the active count with them.
     /// </summary>
     public override void LoadContent(ContentManager content)
     {
@@ -161,6 +160,7 @@ public class CombatInfoComponent : GuiComponent
 
         m_InfoBars.Clear();
         m_InfoStrings.Clear();
+        m_ActiveBars = 0;
     }
 
     public override void Update()

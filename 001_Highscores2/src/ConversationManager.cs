@@ -188,9 +188,9 @@ public class ConversationManager
         if ( dc.IsWaitingForLine() )
         {
             // The line is advanced before any jump is checked, so with no jump id the next line in
-            // order is shown.
+            // order is shown; a jump from the last line is still taken.
             s_CurrentLine++;
-            if ( s_CurrentLine >= s_CurrentConversation.m_Lines.Count || dld.m_EndOfConversation )
+            if ( ( s_CurrentLine >= s_CurrentConversation.m_Lines.Count && dld.m_JumpId.Length == 0 ) || dld.m_EndOfConversation )
             {
                 s_CurrentConversation = null;
                 dc.Close();

@@ -45,7 +45,7 @@ public partial class DebugValueList<T> : DebugValue
 
     public override string ToString()
     {
-        return m_Values[m_Index].ToString();
+        return m_Names[m_Index];
     }
 
     public override void Decrement()

@@ -181,6 +181,11 @@ public class DialogueComponent : GuiComponent
 	{
 		if( m_State != AnimationState.None )
 		{
+			// A line waiting for input set the Continue prompt; it goes with the window.
+			if( m_State == AnimationState.Wait )
+			{
+				GuiManager.GetPromptComponent().ClearPrompt("A");
+			}
 			m_State = AnimationState.HideWindow;
 			m_StateStartTime = Time.GetTimePauseIndependent();
 		}

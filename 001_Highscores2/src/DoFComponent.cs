@@ -110,6 +110,10 @@ public class DoFComponent : DrawableGameComponent
     /// </summary>
     public void ReloadContent()
     {
+        // The old batch and blur targets are released before LoadContent makes new ones.
+        m_SpriteBatch.Dispose();
+        m_BlurredScene.Dispose();
+        m_BlurredScene2.Dispose();
         LoadContent();
     }
 

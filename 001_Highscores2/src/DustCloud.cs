@@ -47,6 +47,11 @@ public class DustCloud
         }
 
         m_Velocity = MathUtils.GetRandomVector3() * s_MaxSpeed;
+        // A cloud lifted to the ground drifts up or level, so it does not reach the ground again.
+        if (m_Pos.Y == 0.0f && m_Velocity.Y < 0.0f)
+        {
+            m_Velocity.Y = -m_Velocity.Y;
+        }
 
         // The emitter is made once and only moved on later respawns.
         if (m_Emitter == null)
@@ -73,9 +78,9 @@ public class DustCloud
         Camera camera = CameraManager.GetCurrentCamera();
 
         m_Pos += m_Velocity * dt;
-        // A cloud that drifts past the spawn radius from the camera or reaches the ground respawns
-        // near the camera, so dust stays around the view.
-        if ((camera.GetPosition() - m_Pos).Length() > s_SpawnRadius || m_Pos.Y <= 0.0f)
+        // A cloud that drifts past the spawn radius from the camera or sinks below the ground
+        // respawns near the camera, so dust stays around the view.
+        if ((camera.GetPosition() - m_Pos).Length() > s_SpawnRadius || m_Pos.Y < 0.0f)
         {
             RandomStart();
         }

@@ -24,8 +24,8 @@ public class EffectParameterWrapper
 		
 		// Init default cached vals
 		m_PreviousValueInt = 0;
-		// These starting values act as the cache, so a first SetValue that equals one of them (0,
-		// 0f, Zero, Identity, null) is skipped and never reaches the effect.
+		// These starting values act as the cache until the parameter's own value of its type
+		// replaces them below.
 		m_PreviousValueFloat = 0f;
 		m_PreviousValueVector3 = Vector3.Zero;
 		m_PreviousValueMatrix = Matrix.Identity;
@@ -34,12 +34,13 @@ public class EffectParameterWrapper
 		m_PreviousValueTextureCube = null;
 		
 		// Overwrite with actual if available
-		if (m_Param.GetType() == typeof(int))			m_PreviousValueInt = m_Param.GetValueInt32();
-		if (m_Param.GetType() == typeof(float))			m_PreviousValueFloat = m_Param.GetValueSingle();
-		if (m_Param.GetType() == typeof(Vector3))		m_PreviousValueVector3 = m_Param.GetValueVector3();
-		if (m_Param.GetType() == typeof(Matrix))		m_PreviousValueMatrix = m_Param.GetValueMatrix();
-		if (m_Param.GetType() == typeof(Texture2D))		m_PreviousValueTexture2D = m_Param.GetValueTexture2D();
-		if (m_Param.GetType() == typeof(TextureCube))	m_PreviousValueTextureCube = m_Param.GetValueTextureCube();
+		EffectParameterClass lClass = m_Param.ParameterClass;
+		if (lClass == EffectParameterClass.Scalar && m_Param.ParameterType == EffectParameterType.Int32)	m_PreviousValueInt = m_Param.GetValueInt32();
+		if (lClass == EffectParameterClass.Scalar && m_Param.ParameterType == EffectParameterType.Single)	m_PreviousValueFloat = m_Param.GetValueSingle();
+		if (lClass == EffectParameterClass.Vector && m_Param.ColumnCount == 3)		m_PreviousValueVector3 = m_Param.GetValueVector3();
+		if (lClass == EffectParameterClass.MatrixRows || lClass == EffectParameterClass.MatrixColumns)	m_PreviousValueMatrix = m_Param.GetValueMatrix();
+		if (m_Param.ParameterType == EffectParameterType.Texture2D)		m_PreviousValueTexture2D = m_Param.GetValueTexture2D();
+		if (m_Param.ParameterType == EffectParameterType.TextureCube)	m_PreviousValueTextureCube = m_Param.GetValueTextureCube();
 	}
 	
 	// Member fns

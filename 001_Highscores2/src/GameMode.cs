@@ -386,7 +386,7 @@ public abstract class GameMode
         // Sine mapped from [-1, 1] to [0, 1]. The second graphic pulses in and out over the first,
         // with a full cycle every 2π seconds.
         float loadingNever = (float)(Math.Sin(t) + 1) / 2;
-        Color col1 = new Color(1,1,1,1);
+        Color col1 = new Color(1f,1f,1f,1f);
         Color col2 = new Color(1,1,1,loadingNever);
         float width = GraphicsManager.GetScreenWidth();
         float height = GraphicsManager.GetScreenHeight();

@@ -927,7 +927,7 @@ public class GameModeHeadquarters : GameMode
     /// </summary>
     public override void DrawTransparent()
     {
-        base.Draw();
+        base.DrawTransparent();
 
         switch (m_HQMode)
         {

@@ -869,11 +869,10 @@ public class GameModePlayGame : GameMode
 								else if ( convo.m_Trigger == ConversationTrigger.ReachPoint )
 								{
 									TALDEVANString pointString = Text.GetNewString();
-									// ReachPoint trigger data is matched as a substring containing
-									// "i,j". A single trigger can list several points, but "1,2"
-									// would also match inside "11,23".
+									// ReachPoint trigger data lists one or more "i,j" points; a point
+									// only matches whole, so "1,2" does not match inside "11,23".
 									pointString.Format( m_PlayerCursor.GetGridPosition().m_I, ",", m_PlayerCursor.GetGridPosition().m_J );
-									if ( convo.m_TriggerData.Contains( pointString.GetString() ) )
+									if ( System.Text.RegularExpressions.Regex.IsMatch( convo.m_TriggerData, "(?<![0-9])" + pointString.GetString() + "(?![0-9])" ) )
 									{
 										triggered = convo;
 										break;
@@ -1002,11 +1001,15 @@ public class GameModePlayGame : GameMode
 				}
 
 				// Unlike the ability stage, this is not an else branch. A choice and a cancel in
-				// the same frame both apply, and the stage ends up at Command.
+				// the same frame both apply, and the stage ends up at Command with the attack
+				// targets back in place of the item's.
 				if ( InputManager.WasActionJustPressed( InputManager.eAction.Cancel ) )
 				{
 					GuiManager.GetChoiceComponent().Close();
 					m_CurrentStage = Stage.Command;
+					m_CurrentCharacter.GenerateValidTargetList( m_ValidTargets );
+					m_VisibleValidTargets.Clear();
+					m_VisibleValidTargets.AddRange( m_ValidTargets );
 				}
 			}
 			break;
@@ -1059,8 +1062,12 @@ public class GameModePlayGame : GameMode
 				}
 				else if ( InputManager.WasActionJustPressed( InputManager.eAction.Cancel ) )
 				{
+					// The attack targets come back in place of the ability's.
 					GuiManager.GetChoiceComponent().Close();
 					m_CurrentStage = Stage.Command;
+					m_CurrentCharacter.GenerateValidTargetList( m_ValidTargets );
+					m_VisibleValidTargets.Clear();
+					m_VisibleValidTargets.AddRange( m_ValidTargets );
 				}
 			}
 			break;
@@ -1380,8 +1387,9 @@ public class GameModePlayGame : GameMode
 						GuiManager.GetPauseComponent().Hide();
 						GuiManager.GetObjectivesResultsComponent().ShowObjectives( m_Objectives );
 						AudioManager.PlaySoundEffect( "UI_Confirm" );
+						// m_PreviousStage keeps the stage from before the pause, which the
+						// objectives return to.
 						m_CurrentStage = Stage.ShowObjectives;
-						m_PreviousStage = Stage.Select;
 					}
 				}
 				else if ( GuiManager.GetPauseComponent().IsClosed() )
@@ -2132,9 +2140,10 @@ public class GameModePlayGame : GameMode
 		else
 		{
 			GridPosition pos = GetHighlightedPosition();
-			// Remaining AP after moving to the cursor uses straight grid distance, which is not
-			// the route planner's path length.
-			int remainderAP = m_CurrentCharacter.GetAP() - m_CurrentCharacter.GetGridPosition().GridDistanceInt( pos );
+			// Remaining AP after moving to the cursor uses the route planner's path length, or
+			// straight grid distance where the planner has no route.
+			RoutePlanner.RoutePoint routePoint = m_RoutePlanner.FindGridPositionInRoute( pos );
+			int remainderAP = m_CurrentCharacter.GetAP() - ( routePoint != null ? routePoint.mShortestDistance : m_CurrentCharacter.GetGridPosition().GridDistanceInt( pos ) );
 
 			GridCharacter target = GetHighlightedCharacter();
 			// When hovering a live enemy, the range is drawn from the character's current square
@@ -2415,7 +2424,7 @@ public class GameModePlayGame : GameMode
 		if ( m_CurrentStage == Stage.StartAIAction ||
 			m_CurrentStage == Stage.WaitingForAIMove )
 		{
-			m_Alliances[( int ) Alliance.Enemy].GetFocusPositions( positions );
+			m_Alliances[( int ) m_CurrentAlliance].GetFocusPositions( positions );
 		}
 		else
 		{

@@ -218,6 +218,17 @@ public class GraphicsManager
         MultiSampleType msType = pp.MultiSampleType;
         int msQuality = pp.MultiSampleQuality;
 
+        // Release what an earlier Init made before making it anew.
+        if (s_SpriteBatch != null)
+        {
+            s_DepthStencilBuffer.Dispose();
+            s_ColourRenderTarget.Dispose();
+            s_DepthRenderTarget.Dispose();
+            s_ShadowMapTarget.Dispose();
+            s_ShadowDepthStencilBuffer.Dispose();
+            s_SpriteBatch.Dispose();
+        }
+
         // Create the depth and stencil.
         TALDEVANLogger.Log(LogType.Info, "Creating depth and stencil buffer");
         s_DepthStencilBuffer = new DepthStencilBuffer(GetDevice(), render_width, render_height, RENDER_DEPTH_FORMAT, msType, msQuality);

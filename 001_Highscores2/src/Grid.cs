@@ -222,11 +222,10 @@ public class Grid
 
 	public static GridPosition GetGridPosition(Vector3 world_position)
 	{
-		// The cast truncates toward zero, so points just left of or below the grid edge, such as X
-		// = -25.5, map to index 0 instead of -1. IsOnGrid(Vector3) therefore accepts a half-open
-		// sliver beyond the minimum edges.
-		int I = (int) ( ( world_position.X - GRID_START_X ) / GRID_SPACING );
-		int J = (int) ( ( world_position.Z - GRID_START_Z ) / GRID_SPACING );
+		// Rounded down, so points just left of or below the grid edge, such as X = -25.5, map to
+		// index -1 and are off the grid.
+		int I = (int) Math.Floor( ( world_position.X - GRID_START_X ) / GRID_SPACING );
+		int J = (int) Math.Floor( ( world_position.Z - GRID_START_Z ) / GRID_SPACING );
 
 		return new GridPosition( I, J );
 	}

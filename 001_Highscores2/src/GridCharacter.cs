@@ -93,6 +93,7 @@ public class GridCharacter : TargetableObject
         m_StateStartedTime = 0.0f;
         m_Crouching = false;
         m_Health = DEFAULT_STARTING_HEALTH;
+        m_MaxHealth = (int)DEFAULT_STARTING_HEALTH;
         m_ActionPoints = DEFAULT_STARTING_AP;
         m_MaxActionPoints = DEFAULT_STARTING_AP;
         m_IsBoss = false;
@@ -862,7 +863,11 @@ public class GridCharacter : TargetableObject
 
         Vector3 world_position = Grid.GetWorldPosition(m_GridPosition);
         m_SkinnedMesh.SetPosition(world_position);
-        m_SkinnedMesh.SetRotationYDegrees(90.0f * m_Def.mStartingRotation);
+        // A character made by name has no def: it keeps its default rotation and is not dead.
+        if (m_Def != null)
+        {
+            m_SkinnedMesh.SetRotationYDegrees(90.0f * m_Def.mStartingRotation);
+        }
 
         m_ContentManager = content;
         
@@ -893,7 +898,7 @@ public class GridCharacter : TargetableObject
         // A def saved as dead restarts the die clip and enters Dying, so Update moves it to Dead
         // when the clip finishes. Enemies dead at load are not reported through SaveEnemyDefeated
         // again.
-        if (m_Def.mDead && m_SkinnedMesh.HasClip("die"))
+        if (m_Def != null && m_Def.mDead && m_SkinnedMesh.HasClip("die"))
         {
             m_SkinnedMesh.StartClip("die", false);
             m_SkinnedMesh.SetAnimationTime(m_SkinnedMesh.GetAnimationTime());

@@ -174,8 +174,7 @@ public class HighscoresComponent : GuiComponent
         m_PlayerScoreRow = -1;
 
         Highscores2.Highscore[] highscores = Highscores2.Storage.Instance.QueryHighscores(null, null, null, null, 1000);
-        // Raised to at least NUM_ROWS, but the scrolling code uses the literal 1000 as its limit
-        // instead of this count.
+        // Raised to at least NUM_ROWS; the scrolling stops at this count.
         m_NumScores = highscores.Length; // Maximum Number Of Scores We Will Ever Have.  I Hope
         if (m_NumScores < NUM_ROWS)
         {
@@ -384,32 +383,30 @@ public class HighscoresComponent : GuiComponent
                     else
                     {
                         m_StartingScoreIndex--;
-                        // The clamp keeps the top row at index 990 or lower, based on the fixed
-                        // 1000-entry cap rather than the real count.
-                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, 1000 - NUM_ROWS);
+                        // The clamp keeps the last page within the real count of scores.
+                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, m_NumScores - NUM_ROWS);
                         FormatHighscores(false);
                         AudioManager.PlaySoundEffect("UI_SoftClick");
                     }
                 }
                 else if (InputManager.WasActionJustPressed(InputManager.eAction.Down))
                 {
-                    // This limit check compares against NUM_COLUMNS, not NUM_ROWS. The clamp below
-                    // is what actually keeps the index at 990 or lower.
-                    if (m_StartingScoreIndex + NUM_COLUMNS >= 1000)
+                    // The last page ends at the last score (or the last of NUM_ROWS rows).
+                    if (m_StartingScoreIndex + NUM_ROWS >= m_NumScores)
                     {
                         AudioManager.PlaySoundEffect("UI_Cancel");
                     }
                     else
                     {
                         m_StartingScoreIndex++;
-                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, 1000 - NUM_ROWS);
+                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, m_NumScores - NUM_ROWS);
                         FormatHighscores(false);
                         AudioManager.PlaySoundEffect("UI_SoftClick");
                     }
                 }
                 else if (InputManager.WasActionJustPressed(InputManager.eAction.NextTarget))
                 { // Page Down
-                    if (m_StartingScoreIndex + NUM_COLUMNS >= 1000)
+                    if (m_StartingScoreIndex + NUM_ROWS >= m_NumScores)
                     {
                         AudioManager.PlaySoundEffect("UI_Cancel");
                     }
@@ -418,7 +415,7 @@ public class HighscoresComponent : GuiComponent
                         // Pages by a full screen. For example, from index 985 the clamp brings it
                         // back to 990.
                         m_StartingScoreIndex += NUM_ROWS;
-                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, 1000 - NUM_ROWS);
+                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, m_NumScores - NUM_ROWS);
                         FormatHighscores(false);
                         AudioManager.PlaySoundEffect("UI_Move");
                     }
@@ -432,7 +429,7 @@ public class HighscoresComponent : GuiComponent
                     else
                     {
                         m_StartingScoreIndex -= NUM_ROWS;
-                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, 1000 - NUM_ROWS);
+                        m_StartingScoreIndex = MathUtils.Clamp(m_StartingScoreIndex, 0, m_NumScores - NUM_ROWS);
                         FormatHighscores(false);
                         AudioManager.PlaySoundEffect("UI_Move");
                     }

@@ -70,19 +70,15 @@ public class LevelDef
         string lFile = Path.Combine(StorageContainer.TitleLocation, "Content/Levels/" + lFileName);
         // Reads from Content\Levels under the title location, while Save writes three folders up,
         // so a saved level is only seen here once it reaches the built content folder.
-        Stream lStream = File.OpenRead(lFile);
+        using Stream lStream = File.OpenRead(lFile);
 
         // Create the serializer
         XmlSerializer lSerializer = new XmlSerializer(typeof(LevelDef));
 
-        // Deserialize from the stream into a new LevelDef object
+        // Deserialize from the stream into a new LevelDef object; the stream is closed on return,
+        // also when this throws.
         LevelDef lResult = (LevelDef)lSerializer.Deserialize(lStream);
 
-        // Close the serializer
-        lStream.Close();
-
-        // If Deserialize throws, the stream is never closed, since there is no using or finally
-        // block.
         return lResult;
     }
 

@@ -68,13 +68,13 @@ public class MathUtils
 
 		float test = q.X * q.Y + q.Z * q.W;
 		// 0.49902344 is just under 0.5. Near the poles the general Atan2 terms become unstable, so
-		// yaw is folded into one term and the other angle is pinned to ±pi/2.
+		// yaw is folded into one term, the Asin angle (roll) is pinned to ±pi/2 and pitch is zero.
 		if ( test > 0.49902344f || test < -0.49902344f )
 		{ // singularity at north or south poles
 			int sign = Math.Sign( test );
 			yaw = sign * 2.0f * (float) Math.Atan2( q.X, q.W );
-			pitch = sign * (float) (Math.PI / 2f);
-			roll = 0.0f;
+			pitch = 0.0f;
+			roll = sign * (float) (Math.PI / 2f);
 		}
 		else
 		{

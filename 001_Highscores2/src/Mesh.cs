@@ -12,6 +12,7 @@ public class Mesh
     /// call. With 0.2, an alpha of 1 moves to 0.84 and then 0.712 when the target is 0.2.
     /// </summary>
     private const float OCCLUSION_ALPHA_LERP = 0.2f;
+    private const int MAX_LOAD_TRIES = 10;
 
     #region Public Methods
     public static List<Mesh> s_Meshes = null;
@@ -118,8 +119,9 @@ public class Mesh
         for (int i = 0; i < files.Length; ++i)
         {
             m_Filename[i] = files[i];
-            // Retries without limit until the load succeeds, so a missing or broken asset makes
-            // this loop spin forever. Each failure is only traced.
+            // Retries until the load succeeds; an asset that fails MAX_LOAD_TRIES times in a row
+            // is missing or broken, and its error is thrown on.
+            int tries = 0;
             while (m_Model[i] == null)
             {
                 try
@@ -135,6 +137,10 @@ public class Mesh
                 {
                     System.Diagnostics.Trace.WriteLine("Failed to load model '" +
                         m_Filename[i] + "', retrying...");
+                    if (++tries >= MAX_LOAD_TRIES)
+                    {
+                        throw;
+                    }
                 }
             }
             m_TextureWrapper[i] = new ModelTextureWrapper(m_Model[i]);

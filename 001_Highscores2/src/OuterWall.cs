@@ -178,8 +178,8 @@ public class OuterWall
 
 
                     int n_steps_vertical = (int)((m_WallBounds.Max.Y - m_WallBounds.Min.Y) / SPACING) + 1;
-                    // The X extent sets the line count on all four walls, so on walls 1 and 3 the
-                    // Z extent is not used.
+                    // The X extent sets the line count on walls 0 and 2, the Z extent on walls 1
+                    // and 3.
                     int n_steps_horizontal = (int)((m_WallBounds.Max.X - m_WallBounds.Min.X) / SPACING) + 1;
 
 
@@ -190,6 +190,7 @@ public class OuterWall
                     if (i == 1 || i == 3)
                     {
                         right = new Vector3(0, 0, 1);
+                        n_steps_horizontal = (int)((m_WallBounds.Max.Z - m_WallBounds.Min.Z) / SPACING) + 1;
                     }
 
                     for (int k = 0; k < n_steps_horizontal; k++)

@@ -266,8 +266,9 @@ public class PopulationManager
         float dist1 = Vector3.Dot(viewmatrix.Forward, character1.GetMesh().GetPosition() - camera.GetPosition());
         float dist2 = Vector3.Dot(camera.GetTransform().Forward, character2.GetMesh().GetPosition() - camera.GetPosition());
 
-        // Larger depth returns -1 so farther characters sort first; equal depth returns 0.
-        return (dist1 < dist2) ? 1 : (dist1 > dist2) ? -1 : 0;
+        // Smaller depth returns -1 so nearer characters sort first, and the reversed transparent
+        // pass draws back to front; equal depth returns 0.
+        return (dist1 < dist2) ? -1 : (dist1 > dist2) ? 1 : 0;
     }
 
     /// <summary>

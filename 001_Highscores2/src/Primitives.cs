@@ -217,6 +217,8 @@ public class Primitives
         //Setup aspects of Device state that wont be changed
         //per pass
 
+        // Lines use the untextured colour technique, like quads; the strips leave it textured.
+        s_Effect.CurrentTechnique = s_Effect.Techniques["Colour"];
         s_Effect.Parameters["ShaderIndex"].SetValue(1);
 
         // The camera is read at draw time, so the current camera when Draw runs decides the view

@@ -174,7 +174,7 @@ public class Profile
 		bool loaded = false;
 		try
 		{
-			StorageContainer container = s_CurrentStorageDevice.OpenContainer( "Miasma" );
+			using StorageContainer container = s_CurrentStorageDevice.OpenContainer( "Miasma" );
 			string filename = Path.Combine( container.Path, "Profile.sav" );
 			if( File.Exists( filename ) )
 			{
@@ -195,7 +195,6 @@ public class Profile
 				}
 				fileHandle.Close();
 			}
-			container.Dispose();
 
             // The gamertag is refreshed after every attempt. With no current profile this throws,
             // and Load returns false.
@@ -219,15 +218,14 @@ public class Profile
 		bool saved = false;
 		try
 		{
-			StorageContainer container = s_CurrentStorageDevice.OpenContainer( "Miasma" );
+			// Both are closed when the block ends, also when the write throws.
+			using StorageContainer container = s_CurrentStorageDevice.OpenContainer( "Miasma" );
 			string filename = Path.Combine( container.Path, "Profile.sav" );
 			// FileMode.Create overwrites any existing save.
-			FileStream fileHandle = File.Open( filename, FileMode.Create );
+			using FileStream fileHandle = File.Open( filename, FileMode.Create );
 			XmlSerializer serializer = new XmlSerializer( typeof( Profile ));
 			serializer.Serialize( fileHandle, GetCurrentProfile() );
 			saved = true;
-			fileHandle.Close();
-			container.Dispose();
 		}
 		catch
 		{

@@ -72,6 +72,11 @@ public class PromptComponent : GuiComponent
         m_ButtonTextures.Add("Y", content.Load<Texture2D>("Textures\\xboxControllerButtonY"));
         m_ButtonTextures.Add("LB", content.Load<Texture2D>("Textures\\xboxControllerLeftShoulder"));
         m_ButtonTextures.Add("RB", content.Load<Texture2D>("Textures\\xboxControllerRightShoulder"));
+        // Key icons shown for prompts after keyboard or mouse input.
+        foreach (string key in new string[] { "Enter", "Esc", "Key_P", "Key_I", "Key_C", "Key_A", "Key_E", "Key_left", "Key_L", "Key_right", "Key_N" })
+        {
+            m_ButtonTextures.Add(key, content.Load<Texture2D>("Textures\\" + key));
+        }
 
         base.LoadContent(content);
     }
@@ -187,6 +192,7 @@ public class PromptComponent : GuiComponent
         {
             kvp.Value.Clear(); 
         }
+        ClearBoundingBoxes(); 
     }
 
     public override void Update()

@@ -207,6 +207,7 @@ public class TALDEVANMenu
     public virtual void ClearMenuOptions()
     {
         m_MenuOptions.Clear();
+        m_CurrentMenuOption = 0;
     }
 
     public virtual int GetNumOptions()

@@ -111,7 +111,7 @@ public class TALDEVANString
 		if( new_length < m_StringBuilder.Length )
 		{
 			m_StringBuilder.Remove( new_length, m_StringBuilder.Length - new_length );
-			}
+		}
 	}
 	public void			Replace( char old_char, char new_char, int start_index, int count )
 	{
@@ -335,10 +335,16 @@ public class TALDEVANString
 
 	/// <summary>
 	/// For example, 3.14159 with 2 decimal points writes "3", then ".", then 14.159 truncated to
-	/// "14". The fraction is padded, so 0.05 gives "0.05".
+	/// "14". The fraction is padded, so 0.05 gives "0.05" and 3.0 gives "3.00".
 	/// </summary>
 	public void			AppendNumber( float number, int decimal_points ) 
 	{
+		// A number between -1 and 0 has an integer part of 0, which carries no sign of its own.
+		if( number < 0f && (int)number == 0 )
+		{
+			m_StringBuilder.Append( '-' );
+		}
+
 		// Write out integer part
 		AppendNumber( (int)number, 1 );
 
@@ -361,10 +367,7 @@ public class TALDEVANString
 			fractional *= (float)Math.Pow( 10.0, decimal_points );
 			fractional = Math.Abs( fractional );
 
-			if( fractional > 1.0f )
-			{
-				AppendNumber( (int)fractional, decimal_points );
-			}
+			AppendNumber( (int)fractional, decimal_points );
 		}
 	}
 

@@ -79,7 +79,7 @@ public class Text
 		TextInstance text_instance = s_TextPool.Get().Item;
 		text_instance.m_String = text;
 		text_instance.m_Position = new Vector2(pos_x, pos_y);
-		text_instance.m_Font = FontType.DEBUG;
+		text_instance.m_Font = s_CurrentFont;
 		text_instance.m_Colour = Color.White;
 		s_ActiveTextInstances.Add(text_instance);
 	}

@@ -77,9 +77,8 @@ public class TurnDisplayComponent : GuiComponent
     m_TextPosX = GraphicsManager.GetScreenWidth() + m_TextSize.X;
 
     m_AnimationState = State.Fade_In;
-    // This uses Time.GetTime, but Update measures with the pause-independent clock. If the two
-    // clocks differ, the first Fade_In progress is off by that gap (clamped to 0..1).
-    m_StateChangedTime = Time.GetTime();
+    // Update measures with the pause-independent clock, so the start time does too.
+    m_StateChangedTime = Time.GetTimePauseIndependent();
   }
 
   public void StartTurnAnimation(int turn, Alliance phase, int wave)
@@ -98,7 +97,7 @@ public class TurnDisplayComponent : GuiComponent
     m_TextPosX = GraphicsManager.GetScreenWidth() + m_TextSize.X;
 
     m_AnimationState = State.Fade_In;
-    m_StateChangedTime = Time.GetTime();
+    m_StateChangedTime = Time.GetTimePauseIndependent();
   }
 
   /// <summary>
@@ -120,7 +119,7 @@ public class TurnDisplayComponent : GuiComponent
     m_TextPosX = GraphicsManager.GetScreenWidth() + m_TextSize.X;
 
     m_AnimationState = State.Fade_In;
-    m_StateChangedTime = Time.GetTime();
+    m_StateChangedTime = Time.GetTimePauseIndependent();
   }
 
   /// <summary>

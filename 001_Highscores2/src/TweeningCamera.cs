@@ -60,9 +60,8 @@ public class TweeningCamera : Camera
     public TweeningCamera()
     {
         m_Views = new List<TweeningCameraView>(20);
-        // -1 until views are set; ClearViews and TweenStraightToView set it to 0, and Update
-        // indexes with it whenever the list has entries.
-        m_CurrentView = -1;
+        // Update indexes with it whenever the list has entries, so it starts at the first view.
+        m_CurrentView = 0;
         m_CurrentViewProgression = 0.0f;
         m_CurrentViewProgressionDelta = 0.0f;
         m_MinTweenTime = DEFAULT_MIN_TWEEN_TIME;

@@ -218,7 +218,7 @@ public class Vehicle : TargetableObject
                     SFXManager.StartProjectile( centrePos, new Vector3( 0.1f, 0.7f, 0.1f ) );
                     SFXManager.StartProjectile( centrePos, new Vector3( -0.1f, 0.7f, -0.1f ) );
                     SFXManager.StartProjectile( centrePos, new Vector3( -0.2f, 0.4f, 0.2f ) );
-                    SFXManager.StartProjectile( centrePos, new Vector3( -0.2f, 0.4f, 0.2f ) );
+                    SFXManager.StartProjectile( centrePos, new Vector3( 0.2f, 0.4f, -0.2f ) );
                 }
             }
             break;

@@ -67,8 +67,8 @@ public class VehicleManager
 
     public static void DrawOpaque()
     {
-        // Sorted farthest first from the camera's forward axis. Transparent drawing walks the list
-        // backwards, so it goes nearest first.
+        // Sorted nearest first along the camera's forward axis. Transparent drawing walks the list
+        // backwards, so it goes farthest first.
         s_Vehicles.Sort( CompareVehicleDistance );
 
         for( int i=0; i<s_Vehicles.Count; ++i )
@@ -86,11 +86,11 @@ public class VehicleManager
     }
 
     /// <summary>
-    /// Always builds a plain Vehicle, even for "Hover" data names, unlike LoadLevelDef.
+    /// Builds a Hover for "Hover" data names and a plain Vehicle otherwise, as LoadLevelDef does.
     /// </summary>
     public static Vehicle AddVehicle( VehicleDef lDef )
     {
-        Vehicle vehicle = new Vehicle( lDef );
+        Vehicle vehicle = lDef.mDataName.Contains( "Hover" ) ? new Hover( lDef ) : new Vehicle( lDef );
         vehicle.Load( s_ContentManager );
 
         s_Vehicles.Add( vehicle );
@@ -161,8 +161,8 @@ public class VehicleManager
     }
 
     /// <summary>
-    /// The distance is the depth along the camera's forward vector. The larger depth sorts first,
-    /// giving descending order.
+    /// The distance is the depth along the camera's forward vector. The smaller depth sorts first,
+    /// giving ascending order.
     /// </summary>
     public static int CompareVehicleDistance( Vehicle vehicle1, Vehicle vehicle2 )
     {
@@ -173,9 +173,9 @@ public class VehicleManager
         dist_from_camera_2 = Vector3.Dot( camera.GetTransform().Forward, vehicle2.GetMesh().GetPosition() - camera.GetPosition() );
 
         if ( dist_from_camera_1 < dist_from_camera_2 )
-            return 1;
-        if ( dist_from_camera_1 > dist_from_camera_2 )
             return -1;
+        if ( dist_from_camera_1 > dist_from_camera_2 )
+            return 1;
 
         return 0;
     }

@@ -26,6 +26,8 @@ namespace Microsoft.Xna.Framework.Graphics
     [Flags] public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2 }
     public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color }
     public enum VertexElementMethod { Default }
+    public enum EffectParameterType { Void, Bool, Int32, Single, String, Texture, Texture1D, Texture2D, Texture3D, TextureCube }
+    public enum EffectParameterClass { Scalar, Vector, MatrixRows, MatrixColumns, Object, Struct }
     public enum VertexElementUsage { Position, Color, TextureCoordinate, Normal, BlendIndices, BlendWeight }
 
     [Serializable]
@@ -343,6 +345,23 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Matrix[] v) { m_Value = v; }
         public void SetValue(Texture v) { m_Value = v; }
         T Get<T>() { return m_Value is T ? (T)m_Value : default(T); }
+        // The blank effects declare no types: a parameter has the type of the value it was last
+        // given (Void and Object before any).
+        public EffectParameterType ParameterType
+        {
+            get
+            {
+                if (m_Value is int) return EffectParameterType.Int32;
+                if (m_Value is float || m_Value is Vector3 || m_Value is Matrix) return EffectParameterType.Single;
+                if (m_Value is Texture2D) return EffectParameterType.Texture2D;
+                return m_Value is TextureCube ? EffectParameterType.TextureCube : EffectParameterType.Void;
+            }
+        }
+        public EffectParameterClass ParameterClass
+        {
+            get { return m_Value is int || m_Value is float ? EffectParameterClass.Scalar : m_Value is Vector3 ? EffectParameterClass.Vector : m_Value is Matrix ? EffectParameterClass.MatrixRows : EffectParameterClass.Object; }
+        }
+        public int ColumnCount { get { return m_Value is Vector3 ? 3 : m_Value is Matrix ? 4 : 1; } }
         public bool GetValueBoolean() { return Get<bool>(); }
         public int GetValueInt32() { return Get<int>(); }
         public float GetValueSingle() { return Get<float>(); }

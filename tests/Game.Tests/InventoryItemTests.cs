@@ -5,7 +5,7 @@ using Xunit;
 public class InventoryItemTests
 {
     /// <summary>Paul and Lina on a fresh grid, set up as the game's LoadContent does.</summary>
-    static void NewMission()
+    internal static void NewMission()
     {
         Game game = new Game();
         game.Content.RootDirectory = "Content";

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using Highscores2;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 [Collection("Game")]
@@ -60,5 +62,49 @@ public class HighscoreMarshalTests
         Assert.Equal(12345, b.Score);
         Assert.Equal(6, b.Statistic);
         Assert.Equal("note", b.Note);
+    }
+}
+
+public class TextAndMathRuleTests
+{
+    [Fact]
+    public void FloatsKeepTheirDecimalsAndTheSignOfAFraction()
+    {
+        TALDEVANString s = new TALDEVANString();
+        s.AppendNumber(3.0f, 2);
+        s.Append(" ");
+        s.AppendNumber(-0.5f, 2);
+        Assert.Equal("3.00 -0.50", s.GetString());
+    }
+
+    [Fact]
+    public void AQuaternionAtThePoleTurnsTheAsinAngle()
+    {
+        // A quarter turn about Z: the general branch gives this angle through Asin (the third).
+        Vector3 ypr = MathUtils.QuaternionToYawPitchRoll(Quaternion.CreateFromAxisAngle(Vector3.UnitZ, MathHelper.PiOver2));
+        Assert.Equal(0, ypr.Y, 3);
+        Assert.Equal(MathHelper.PiOver2, ypr.Z, 3);
+    }
+
+    [Fact]
+    public void AMenuRefilledWithFewerOptionsStartsAtTheFirst()
+    {
+        TALDEVANMenu menu = new TALDEVANMenu();
+        menu.AddMenuOption("One");
+        menu.AddMenuOption("Two");
+        menu.AddMenuOption("Three");
+        menu.SetCurrentOption(2);
+        menu.ClearMenuOptions();
+        menu.AddMenuOption("Only");
+        Assert.Equal("Only", menu.GetCurrentMenuOption().GetString());
+    }
+
+    [Fact]
+    public void AnEffectParameterTakesAFirstWriteThatDiffersFromItsOwnValue()
+    {
+        EffectParameter world = new Effect(null, new Dictionary<string, int>()).Parameters["World"];
+        world.SetValue(Matrix.CreateTranslation(1, 2, 3));
+        new EffectParameterWrapper(world).SetValue(Matrix.Identity);
+        Assert.Equal(Matrix.Identity, world.GetValueMatrix());
     }
 }
