@@ -126,10 +126,10 @@ public class CoverManager
         {
             cover_to_draw = s_Cover;
         }
-        // This sorts the shared list in place; DrawTransparent reads it in reverse, so that order
-        // depends on this call coming first.
+        // This sorts the shared list in place; DrawTransparent reads it in the same order, so that
+        // order depends on this call coming first.
         cover_to_draw.Sort(CompareCoverDistance);
-        //draw front to back
+        //draw back to front
         for( int coverIndex = 0; coverIndex < cover_to_draw.Count; ++coverIndex)
         {
             cover_to_draw[coverIndex].GetMesh().DrawOpaque();
@@ -145,7 +145,8 @@ public class CoverManager
         {
             cover_to_draw = s_Cover;
         }
-        for (int coverIndex = cover_to_draw.Count - 1; coverIndex >= 0; coverIndex--)
+        //draw back to front
+        for (int coverIndex = 0; coverIndex < cover_to_draw.Count; ++coverIndex)
         {
             cover_to_draw[coverIndex].GetMesh().DrawTransparent();
         }
@@ -153,8 +154,8 @@ public class CoverManager
     }
 
     /// <summary>
-    /// A smaller distance along the camera's forward axis sorts earlier, which gives front-to-back
-    /// order (and back-to-front when read in reverse).
+    /// A larger distance along the camera's forward axis sorts earlier, which gives back-to-front
+    /// order.
     /// </summary>
     public static int CompareCoverDistance(Cover cover1, Cover cover2)
     {
@@ -163,8 +164,8 @@ public class CoverManager
         Matrix m = camera.GetTransform();
         float t1 = Vector3.Dot(m.Forward, cover1.GetMesh().GetPosition() - camera.GetPosition());
         float t2 = Vector3.Dot(camera.GetTransform().Forward, cover2.GetMesh().GetPosition() - camera.GetPosition());
-        if (t1 < t2) return -1;
-        else if (t1 > t2) return 1;
+        if (t1 < t2) return 1;
+        else if (t1 > t2) return -1;
         return 0;
     }
 

@@ -239,8 +239,8 @@ public class PopulationManager
     public static void DrawTransparent()
     {
         Profiler.Start("PopManagerTransparent");
-        // Reverse order of the list as last sorted by DrawOpaque.
-        for (int i = s_Population.Count - 1; i >= 0; --i)
+        // Back to front, in the order last sorted by DrawOpaque.
+        for (int i = 0; i < s_Population.Count; ++i)
         {
             s_Population[i].DrawTransparent();
         }
@@ -266,9 +266,8 @@ public class PopulationManager
         float dist1 = Vector3.Dot(viewmatrix.Forward, character1.GetMesh().GetPosition() - camera.GetPosition());
         float dist2 = Vector3.Dot(camera.GetTransform().Forward, character2.GetMesh().GetPosition() - camera.GetPosition());
 
-        // Smaller depth returns -1 so nearer characters sort first, and the reversed transparent
-        // pass draws back to front; equal depth returns 0.
-        return (dist1 < dist2) ? -1 : (dist1 > dist2) ? 1 : 0;
+        // Larger depth returns -1 so farther characters sort first; equal depth returns 0.
+        return (dist1 < dist2) ? 1 : (dist1 > dist2) ? -1 : 0;
     }
 
     /// <summary>

@@ -67,8 +67,8 @@ public class VehicleManager
 
     public static void DrawOpaque()
     {
-        // Sorted nearest first along the camera's forward axis. Transparent drawing walks the list
-        // backwards, so it goes farthest first.
+        // Sorted farthest first from the camera's forward axis. Transparent drawing walks the list
+        // in the same order, back to front.
         s_Vehicles.Sort( CompareVehicleDistance );
 
         for( int i=0; i<s_Vehicles.Count; ++i )
@@ -79,7 +79,7 @@ public class VehicleManager
 
     public static void DrawTransparent()
     {
-        for( int i=s_Vehicles.Count-1; i>=0; --i )
+        for( int i=0; i<s_Vehicles.Count; ++i )
         {
             s_Vehicles[i].GetMesh().DrawTransparent();
         }
@@ -161,8 +161,8 @@ public class VehicleManager
     }
 
     /// <summary>
-    /// The distance is the depth along the camera's forward vector. The smaller depth sorts first,
-    /// giving ascending order.
+    /// The distance is the depth along the camera's forward vector. The larger depth sorts first,
+    /// giving descending order.
     /// </summary>
     public static int CompareVehicleDistance( Vehicle vehicle1, Vehicle vehicle2 )
     {
@@ -173,9 +173,9 @@ public class VehicleManager
         dist_from_camera_2 = Vector3.Dot( camera.GetTransform().Forward, vehicle2.GetMesh().GetPosition() - camera.GetPosition() );
 
         if ( dist_from_camera_1 < dist_from_camera_2 )
-            return -1;
-        if ( dist_from_camera_1 > dist_from_camera_2 )
             return 1;
+        if ( dist_from_camera_1 > dist_from_camera_2 )
+            return -1;
 
         return 0;
     }

@@ -69,6 +69,18 @@ public class MissionJobTests
     }
 
     [Fact]
+    public void CancellingAnItemBringsBackTheAttackTargets()
+    {
+        // Past the enemy's line the lead is selected again; Y lists the items and the potion is
+        // picked, then B twice backs out to the command, where RB goes to the enemy and A shoots.
+        string screen = GameRunner.Run(ToFirstTurnWithTheLeadSelected + MoveTwoSquares + "A\nwait 3\nA\nwait 3\nA\nwait 3\n" +
+            "Y\nwait 3\nDPadDown\nwait 2\nDPadUp\nwait 2\nA\nwait 3\nB\nwait 3\nB\nwait 3\nRightShoulder\nwait 2\nA\nwait 8\n");
+        int list = screen.IndexOf("Select Item");
+        Assert.True(list >= 0, screen);
+        Assert.True(screen.IndexOf("Est. Damage:", list) > list, screen);
+    }
+
+    [Fact]
     public void UsingAnItemSpendsApAndTakesItFromTheInventory()
     {
         // Y lists the items; Down then Up highlights the healing potion, A picks it, A uses it on
