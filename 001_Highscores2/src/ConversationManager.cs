@@ -164,13 +164,13 @@ public class ConversationManager
             {
                 if ( cc.IsActive() )
                 {
-                    int hot = cc.GetChoice();
+                    int choice = cc.GetChoice();
 
-                    if ( hot != -1 )
+                    if ( choice != -1 )
                     {
                         // The chosen option's jump target becomes the current line, and it is
                         // shown before the choice box closes.
-                        GoToLine( dld.m_Options[hot].m_JumpId );
+                        GoToLine( dld.m_Options[choice].m_JumpId );
                         ConversationManager.ShowLine();
 
                         cc.Close();

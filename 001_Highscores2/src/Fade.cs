@@ -45,14 +45,14 @@ public class Fade
     public static void Update( )
     {
         // Pause-independent time is used so fades still run while the game is paused.
-        float angt = Time.GetElapsedTimePauseIndependent( );
+        float elapsed_time = Time.GetElapsedTimePauseIndependent( );
 
-        s_CurrentFade += s_FadeDelta * angt;
+        s_CurrentFade += s_FadeDelta * elapsed_time;
         s_CurrentFade = MathHelper.Clamp( s_CurrentFade, 0, 1 );
 
         // The fade only stops on a frame where time moved, so a fade started on a zero-length
         // frame is still reported as fading.
-        if ( angt > 0f )
+        if ( elapsed_time > 0f )
         {
             if ( s_CurrentFade == 0f || s_CurrentFade == 1f )
             {

@@ -413,12 +413,12 @@ public class PurchaseComponent : GuiComponent
 
                         break;
                     case 3:
-                        float dirbon = 0;
+                        float defense = 0;
                         for (int index = 0; index < currentUpgrade; index++)
                         {
-                            dirbon += UpgradeInfo.UPGRADE_VALUES[category][index];
+                            defense += UpgradeInfo.UPGRADE_VALUES[category][index];
                         }
-                        info.AppendNumber(dirbon, 0);
+                        info.AppendNumber(defense, 0);
 
                         break;
                     case 4:
