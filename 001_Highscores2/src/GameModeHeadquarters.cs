@@ -680,7 +680,7 @@ public class GameModeHeadquarters : GameMode
     {
         // A level data index above 6 means the main story is finished. The completion notice
         // replaces the intro, and no conversation starts.
-        if (Profile.GetCurrentProfile().GetLevelDataIndex() > 6)
+        if (Profile.GetCurrentProfile().GetLevelDataIndex() > Profile.NUM_LEVELS)
         {
             GuiManager.GetConfirmComponent().Show(Text.GetNewString("You have completed the main story.  If you continue from here, " +
                                                                     "you will start the game again, but keep all your upgrades and items." +

@@ -313,7 +313,7 @@ public class GameModePlayGame : GameMode
 		// Read data file
 		int level = Profile.GetCurrentProfile().GetLevelDataIndex();
 		// Only level data files 1 to 6 are loaded. A higher index resets the profile to level 1.
-		if ( level > 6 )  // Can't go beyond 6 for now!
+		if ( level > Profile.NUM_LEVELS )  // Can't go beyond 6 for now!
 		{
 			Profile.GetCurrentProfile().m_Level = 1;
 			level = 1;
@@ -1316,7 +1316,7 @@ public class GameModePlayGame : GameMode
 						Profile.GetCurrentProfile().IncrementLevel();
 						// Finishing level 6 plays the credits, and the completion count is what
 						// turns off the first-level tutorials on later playthroughs.
-						if ( Profile.GetCurrentProfile().GetLevelDataIndex() > 6 )
+						if ( Profile.GetCurrentProfile().GetLevelDataIndex() > Profile.NUM_LEVELS )
 						{
 							Profile.GetCurrentProfile().m_NumTimesCompleted++;
 							StartCredits();

@@ -282,7 +282,7 @@ public class GameModeSurvival : GameModePlayGame
             int coverNameIndex = RandomNG.GetInt( numCoverNames );
             CoverType type = CoverTypes.GetType( coverNames[coverNameIndex]  );
 
-            GridPosition gp = new GridPosition( RandomNG.GetInt(50), RandomNG.GetInt(50) );
+            GridPosition gp = new GridPosition( RandomNG.GetInt(Grid.GRID_WIDTH), RandomNG.GetInt(Grid.GRID_DEPTH) );
             int rotation = RandomNG.GetInt(4);
             CoverDef cDef = new CoverDef( String.Format( "Cover{0}", i ), type.TypeName, gp, rotation, NoGoType.BoundingBoxIsNoGo, 0, Alliance.None );
             // Explosive barrels belong to the enemy alliance so they can be targeted, and they are
@@ -400,7 +400,7 @@ public class GameModeSurvival : GameModePlayGame
                 numNames = HIGHEST_ENEMY_PER_WAVE[ m_CurrentSpawnWave ];
 
             int enemyIndex = RandomNG.GetInt( numNames );
-            GridPosition gp = new GridPosition( RandomNG.GetInt(50), RandomNG.GetInt(50) );
+            GridPosition gp = new GridPosition( RandomNG.GetInt(Grid.GRID_WIDTH), RandomNG.GetInt(Grid.GRID_DEPTH) );
 
             if ( gp.GridDistanceInt( STARTING_POS ) >= MIN_ENEMY_DISTANCE )
             {
