@@ -88,8 +88,7 @@ public class Camera
 
     public virtual Quaternion GetOrientation()
     {
-        Quaternion orientation = Quaternion.CreateFromRotationMatrix(m_Transform);
-        return orientation;
+        return Quaternion.CreateFromRotationMatrix(m_Transform);
     }
    
     public virtual void SetOrientation(Quaternion orientation)

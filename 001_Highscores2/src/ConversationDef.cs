@@ -114,8 +114,7 @@ public class ConversationDef
 	{
 		string full_filename = Path.Combine( Microsoft.Xna.Framework.Storage.StorageContainer.TitleLocation,
 											 CONVERSATION_PATH + filename + ".xml" );
-		bool exists = File.Exists( full_filename );
-		return exists;
+		return File.Exists( full_filename );
 	}
 
 	public static ConversationDef CreateFromFile( string filename )

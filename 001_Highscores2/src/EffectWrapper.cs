@@ -46,8 +46,7 @@ public class EffectWrapper
 
     public EffectParameterWrapper GetParam(string param_name)
     {
-        EffectParameterWrapper lParam = m_Params[param_name];
-        return lParam;
+        return m_Params[param_name];
     }
     public void SetParam(string param_name, int value)
     {

@@ -74,8 +74,7 @@ public class Grid
 
 	public static Plane GetPlane()
 	{
-		Plane thePlane = new Plane(Vector3.Up, 0);
-		return thePlane;
+		return new Plane(Vector3.Up, 0);
 	}
 	public static System.Nullable<BoundingBox> GetNavigableAreaBounds()
 	{

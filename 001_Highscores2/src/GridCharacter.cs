@@ -1288,8 +1288,7 @@ public class GridCharacter : TargetableObject
         Vector3 lCentrePosition = m_SkinnedMesh.GetPosition();
         Vector3 lAimVector = target - lCentrePosition;
 
-        float lAngle = MathUtils.AngleBetweenVectors(new Vector3(0.0f, 0.0f, 1.0f), lAimVector, Vector3.Up);
-        return lAngle;
+        return MathUtils.AngleBetweenVectors(new Vector3(0.0f, 0.0f, 1.0f), lAimVector, Vector3.Up);
     }
 
     public virtual float GetRelativeAngleToTarget(Vector3 target)

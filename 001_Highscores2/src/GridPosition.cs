@@ -70,8 +70,7 @@ public struct GridPosition
     public float GetLengthInUnitsFloat()
     {
         // Length of the position taken as a vector from (0,0). For example, (3,4) gives 5.
-        float length = (float)System.Math.Sqrt(System.Math.Pow(m_I, 2) + System.Math.Pow(m_J, 2));
-        return length;
+        return (float)System.Math.Sqrt(System.Math.Pow(m_I, 2) + System.Math.Pow(m_J, 2));
     }
 
     public float GetLengthInWorldSpaceFloat()

@@ -33,8 +33,7 @@ public class HighlightSquare
 
     public GridCharacter GetHighlightedCharacter()
     {
-        GridCharacter character = PopulationManager.GetCharacter(m_GridPosition);
-        return character;
+        return PopulationManager.GetCharacter(m_GridPosition);
     }
 
     /// <summary>

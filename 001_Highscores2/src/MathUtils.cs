@@ -98,8 +98,7 @@ public class MathUtils
 		// The distance is signed: positive on the side the normal points to. Only the normal is
 		// normalised, not D, so a plane with a non-unit normal gives a scaled offset.
 		float a = Vector3.Dot( Vector3.Normalize( plane.Normal ), point );
-		float b = a + plane.D;
-		return b;
+		return a + plane.D;
 	}
 
 	// returns true if the intersection point was found
@@ -235,21 +234,18 @@ public class MathUtils
 	//returns a value which values 0.0-1.0 have returns of 0.0-1.0, with a roundedish effect given between the range of 0.0-1.0
 	public static float GetSmoothedProgression( float progression )
 	{
-		float progress = - 0.5f * ( (float) Math.Cos( Math.PI * progression ) - 1 );
-		return progress;
+		return - 0.5f * ( (float) Math.Cos( Math.PI * progression ) - 1 );
 	}
 
 	public static float GetCubedInProgression( float progression )
 	{
-		float v = (float) Math.Pow( progression, 3 );
-		return v;
+		return (float) Math.Pow( progression, 3 );
 	}
 
 	public static float GetCubedOutProgression( float progression )
 	{
 		progression--;
-		float v = (float) Math.Pow( progression, 3 ) + 1;
-		return v;
+		return (float) Math.Pow( progression, 3 ) + 1;
 	}
 
 	public static float GetBackOutProgression( float progression )
@@ -258,8 +254,7 @@ public class MathUtils
 		// to exactly 1.
 		float s = 1.70158f; // how much to go over by
 		progression--;
-		float v = ( progression ) * progression * ( ( s + 1 ) * progression + s ) + 1;
-		return v;
+		return ( progression ) * progression * ( ( s + 1 ) * progression + s ) + 1;
 	}
 
 	public static Vector3 GetRandomVector3()

@@ -81,8 +81,7 @@ public class MouseInterface
 
 	public GridPosition GetSelectedSquare()
 	{
-		GridPosition selected = Grid.GetGridPosition(m_LastIntersection);
-		return selected;
+		return Grid.GetGridPosition(m_LastIntersection);
 	}
 
 	public GridCharacter GetHighlightedCharacter()

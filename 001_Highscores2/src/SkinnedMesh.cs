@@ -208,8 +208,7 @@ public class SkinnedMesh : Mesh
 
         int bone_index = m_SkinningData.BoneIndices[bone_name];
 
-        Matrix model_matrix = GetBoneModelMatrix(bone_index);
-        return model_matrix;
+        return GetBoneModelMatrix(bone_index);
     }
 
     public virtual Matrix GetBoneWorldMatrix(string bone_name)
@@ -217,8 +216,7 @@ public class SkinnedMesh : Mesh
         Matrix bone = GetBoneModelMatrix(bone_name);
         // The model-space bone is then placed in the world by the mesh transform, which is applied
         // last.
-        Matrix world = bone * m_Transform;
-        return world;
+        return bone * m_Transform;
     }
 
     public virtual bool HasBone(string bone_name)

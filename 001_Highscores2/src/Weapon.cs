@@ -170,7 +170,6 @@ public class Weapon
 		}
 		// This uses the transform set by the last Update, so call Update first in the same frame.
 		Matrix current_transform = m_Mesh.GetTransform();
-		Matrix barrel_matrix = Matrix.CreateTranslation(offset_pos) * current_transform;
-		return barrel_matrix;
+		return Matrix.CreateTranslation(offset_pos) * current_transform;
 	}
 }
