@@ -972,7 +972,7 @@ public class GridCharacter : TargetableObject
                     case UpgradeCategory.AbilityRecharge:
                         for (int jj = 0; jj < num_upgrades; jj++)
                         {
-                            m_AbilityRechargeAmount += (float)UpgradeInfo.UPGRADE_VALUES[ii][jj];
+                            m_AbilityRechargeAmount += UpgradeInfo.UPGRADE_VALUES[ii][jj];
                         }
                         break;
                 }
