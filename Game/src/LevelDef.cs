@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Xna.Framework. Storage;
+using Microsoft.Xna.Framework.Storage;
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
