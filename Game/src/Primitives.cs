@@ -518,11 +518,11 @@ public class Primitives
     static Texture2D s_DashLineTexture;
 
     //Basic untextured lines
-    static VertexPositionColor[] s_LinePointList = new VertexPositionColor[320000];
+    static VertexPositionColor[] s_LinePointList = new VertexPositionColor[MAX_LINE_POINTS];
     static int s_CurrentLinePoint = 0;
 
     //Basic untextured quads
-    static VertexPositionColor[] s_QuadVertices = new VertexPositionColor[32000];
+    static VertexPositionColor[] s_QuadVertices = new VertexPositionColor[MAX_QUAD_POINTS];
     /// <summary>
     /// There are six indices for every four vertices. 32000 vertices make 8000 quads and 48000
     /// indices. The soft and dash index arrays use the same 1.5 ratio.
@@ -535,18 +535,18 @@ public class Primitives
     //need seperate vertex decl because of texture coords on soft lines
 
     //Soft lines, normal alpha
-    static VertexPositionColorTexture[] s_SoftLineVertices = new VertexPositionColorTexture[8000];
+    static VertexPositionColorTexture[] s_SoftLineVertices = new VertexPositionColorTexture[MAX_SOFT_LINE_VERTS];
     static int[] s_SoftLineIndices = new int[12000];
     static int s_CurrentSoftLineVert = 0;
     static int s_CurrentSoftLineIndex = 0;
 
     //Soft lines, additive (allows overbright)
-    static VertexPositionColorTexture[] s_SoftLineVerticesAdditive = new VertexPositionColorTexture[16000];
+    static VertexPositionColorTexture[] s_SoftLineVerticesAdditive = new VertexPositionColorTexture[MAX_SOFT_LINE_VERTS_ADDITIVE];
     static int[] s_SoftLineIndicesAdditive = new int[24000];
     static int s_CurrentSoftLineVertAdditive = 0;
     static int s_CurrentSoftLineIndexAdditive = 0;
 
-    static VertexPositionColorTexture[] s_DashLineVertices = new VertexPositionColorTexture[2000];
+    static VertexPositionColorTexture[] s_DashLineVertices = new VertexPositionColorTexture[MAX_DASH_LINE_VERTS];
     static int[] s_DashLineIndices = new int[3000];
     static int s_CurrentDashLineVert = 0;
     static int s_CurrentDashLineIndex = 0;
