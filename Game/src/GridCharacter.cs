@@ -929,7 +929,7 @@ public class GridCharacter : TargetableObject
             }
 
 
-            // lUpgrades must have at least UpgradeCategory.Num entries, and each count must not
+            // lUpgrades must have at least UpgradeCategory.Count entries, and each count must not
             // exceed the length of that category's UPGRADE_VALUES row.
             for (int ii = 0; ii < (int)UpgradeCategory.Count; ++ii)
             {

@@ -155,11 +155,11 @@ public class PurchaseComponent : GuiComponent
         }
 
         m_UpgradeLists = new List<UpgradeList>();
-        // Five categories are assumed here. FormatExtraInfo switches on indices 0 to 4, and
-        // TryBuyCurrentItem treats category 4 specially.
-        for (int index = 0; index < 5; index++)
+        // One list per upgrade category. FormatExtraInfo switches on the category, and
+        // TryBuyCurrentItem treats AbilityRecharge specially.
+        for (int index = 0; index < (int)UpgradeCategory.Count; index++)
         {
-            m_UpgradeLists.Add(new UpgradeList(3));
+            m_UpgradeLists.Add(new UpgradeList(UpgradeInfo.UPGRADES_PER_CATEGORY));
         }
 
         m_CurrencyWindow = new GuiCurvedWindow();
@@ -379,9 +379,9 @@ public class PurchaseComponent : GuiComponent
                 int currentUpgrade = character_upgrades[category];
                 TALDEVANString info = Text.GetNewString();
                 info.Set("(");
-                switch (category)
+                switch ((UpgradeCategory)category)
                 {
-                    case 0: // Health
+                    case UpgradeCategory.Health:
                         int health = type.MaxHealth;
                         for (int index = 0; index < currentUpgrade; index++)
                         {
@@ -390,7 +390,7 @@ public class PurchaseComponent : GuiComponent
                         info.Append(health);
 
                         break;
-                    case 1: // AP pools
+                    case UpgradeCategory.AP: // AP pools
                         int initialAP = type.ActionPoints;
                         for (int index = 0; index < currentUpgrade; index++)
                         {
@@ -399,7 +399,7 @@ public class PurchaseComponent : GuiComponent
                         info.Append(initialAP);
 
                         break;
-                    case 2: // Weapon Damage
+                    case UpgradeCategory.Attack: // Weapon Damage
                         float weaponDamage = type.WeaponDamage;
                         for (int index = 0; index < currentUpgrade; index++)
                         {
@@ -412,7 +412,7 @@ public class PurchaseComponent : GuiComponent
                         info.AppendNumber(m_CurrentCharacter.GetNumShots(), 0);
 
                         break;
-                    case 3:
+                    case UpgradeCategory.Defense:
                         float defense = 0;
                         for (int index = 0; index < currentUpgrade; index++)
                         {
@@ -421,15 +421,15 @@ public class PurchaseComponent : GuiComponent
                         info.AppendNumber(defense, 0);
 
                         break;
-                    case 4:
-                        // Category 4 starts from a fixed 0.4 rather than a character stat, and is
-                        // shown with one decimal.
-                        float armor = 0.4f;
+                    case UpgradeCategory.AbilityRecharge:
+                        // Ability recharge starts from the fixed default rather than a character
+                        // stat, and is shown with one decimal.
+                        float recharge = GridCharacter.DEFAULT_ABILITY_RECHARGE;
                         for (int index = 0; index < currentUpgrade; index++)
                         {
-                            armor += UpgradeInfo.UPGRADE_VALUES[category][index];
+                            recharge += UpgradeInfo.UPGRADE_VALUES[category][index];
                         }
-                        info.AppendNumber(armor, 1);
+                        info.AppendNumber(recharge, 1);
 
                         break;
                 }
@@ -738,9 +738,9 @@ public class PurchaseComponent : GuiComponent
             {
                 TALDEVANString confirm_text = Text.GetNewString();
                 confirm_text.Append("Acquire upgrade +");
-                // Category 4 has fractional values, so it gets two decimals, while the other
-                // categories are rounded to whole numbers.
-                if (current_category_index == 4)
+                // Ability recharge has fractional values, so it gets two decimals, while the
+                // other categories are rounded to whole numbers.
+                if (current_category_index == (int)UpgradeCategory.AbilityRecharge)
                 {
                     confirm_text.AppendNumber(UpgradeInfo.UPGRADE_VALUES[current_category_index][current_category], 2);
                 }
